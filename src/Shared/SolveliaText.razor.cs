@@ -1,0 +1,37 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using MudBlazor;
+
+namespace Solvelia.Components.Shared;
+
+/// <summary>
+/// Wraps a MudText, passing on alignment, colour, typography, Class and Style.
+/// </summary>
+public class SolveliaText : SolveliaBaseComponent
+{
+    [Parameter]
+    public Align Align { get; set; }
+
+    [Parameter]
+    public RenderFragment ChildContent { get; set; }
+
+    [Parameter]
+    public Color Color { get; set; }
+
+    [Parameter]
+    public Typo Typo { get; set; }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        __builder.OpenComponent<MudText>(0);
+        __builder.AddComponentParameter(1, "Align", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Align));
+        __builder.AddComponentParameter(2, "ChildContent", (object)ChildContent);
+        // Class and Style are cast to nullable strings to match the parameter types MudText
+        // declares.
+        __builder.AddComponentParameter(3, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)Class));
+        __builder.AddComponentParameter(4, "Color", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color));
+        __builder.AddComponentParameter(5, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)Style));
+        __builder.AddComponentParameter(6, "Typo", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Typo));
+        __builder.CloseComponent();
+    }
+}

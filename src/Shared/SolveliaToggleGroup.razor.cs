@@ -1,0 +1,58 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using MudBlazor;
+
+namespace Solvelia.Components.Shared;
+
+/// <summary>
+/// Small outlined toggle group with fixed rounded styling. It makes one toggle item per entry in
+/// Items.
+/// </summary>
+public class SolveliaToggleGroup<T> : ComponentBase
+{
+    [Parameter]
+    public T Value { get; set; }
+
+    [Parameter]
+    public EventCallback<T> ValueChanged { get; set; }
+
+    [Parameter]
+    public IEnumerable<T> Items { get; set; } = Enumerable.Empty<T>();
+
+    [Parameter]
+    public Func<T, string> DisplayTextSelector { get; set; }
+
+    /// <summary>
+    /// DisplayTextSelector wins if set. Otherwise the item's ToString is lower-cased invariantly,
+    /// e.g. an enum value Grid shows as "grid". A null item or a null ToString gives "".
+    /// </summary>
+    private string GetDisplayText(T item)
+    {
+        if (DisplayTextSelector != null)
+            return DisplayTextSelector(item);
+        return item?.ToString()?.ToLowerInvariant() ?? "";
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        __builder.OpenComponent<MudToggleGroup<T>>(0);
+        __builder.AddComponentParameter(1, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Value));
+        __builder.AddComponentParameter(2, "ValueChanged", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(EventCallback.Factory.Create(this, ValueChanged)));
+        // Outline, size, check mark, colour and spacing are fixed here, so all toggle groups look
+        // the same.
+        __builder.AddComponentParameter(3, "Outlined", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(true));
+        __builder.AddComponentParameter(4, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Size.Small));
+        __builder.AddComponentParameter(5, "CheckMark", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
+        __builder.AddComponentParameter(6, "Class", (object)"pa-1 gap-4 rounded-xl");
+        __builder.AddComponentParameter(7, "Color", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color.Primary));
+        __builder.AddComponentParameter(8, "Style", (object)"height:2rem;");
+        __builder.AddAttribute(9, "ChildContent", (RenderFragment)((__builder2) =>
+        {
+            // Items is enumerated again on every render. An empty sequence gives a group with no
+            // buttons.
+            foreach (T c in Items)
+                __Blazor.Solvelia.Components.Shared.SolveliaToggleGroup.TypeInference.CreateMudToggleItem_0<T>(__builder2, 10, 11, "rounded-xl", 12, c, 13, GetDisplayText(c), 14, "height:1.375rem;");
+        }));
+        __builder.CloseComponent();
+    }
+}
