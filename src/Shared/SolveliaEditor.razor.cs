@@ -33,7 +33,7 @@ namespace Solvelia.Components.Shared
         /// </summary>
         public async Task ToggleReadonly()
         {
-           await _editor.UpdateOptions(new EditorUpdateOptions { ReadOnly = !(await _editor.GetOptions()).Get(EditorOption.ReadOnly) });
+           await _editor.UpdateOptions(new EditorUpdateOptions { ReadOnly = !(await _editor.GetOptions()).Get<bool>(EditorOption.readOnly) });
 
         }
 

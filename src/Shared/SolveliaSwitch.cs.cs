@@ -41,6 +41,7 @@ public class SolveliaSwitch<T> : Switch<T>
         __builder.AddComponentParameter(23, "UserAttributes", base.UserAttributes);
         __builder.AddComponentParameter(24, "StopClickPropagation", base.StopClickPropagation);
         __builder.AddComponentParameter(25, "ThumbOffIcon", base.ThumbOffIcon);
+        __builder.AddComponentParameter(26, "Toggled", base.Toggled);
         __builder.CloseComponent();
     }
 }

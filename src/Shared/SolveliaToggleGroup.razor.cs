@@ -51,7 +51,14 @@ public class SolveliaToggleGroup<T> : ComponentBase
             // Items is enumerated again on every render. An empty sequence gives a group with no
             // buttons.
             foreach (T c in Items)
-                __Blazor.Solvelia.Components.Shared.SolveliaToggleGroup.TypeInference.CreateMudToggleItem_0<T>(__builder2, 10, 11, "rounded-xl", 12, c, 13, GetDisplayText(c), 14, "height:1.375rem;");
+            {
+                __builder2.OpenComponent<MudToggleItem<T>>(10);
+                __builder2.AddComponentParameter(11, "Class", "rounded-xl");
+                __builder2.AddComponentParameter(12, "Value", c);
+                __builder2.AddComponentParameter(13, "Text", GetDisplayText(c));
+                __builder2.AddComponentParameter(14, "Style", "height:1.375rem;");
+                __builder2.CloseComponent();
+            }
         }));
         __builder.CloseComponent();
     }

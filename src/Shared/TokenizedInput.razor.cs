@@ -63,10 +63,10 @@ public partial class TokenizedInput : SolveliaBaseComponent
     public record VariableDisplayInfo(
         string Key,
         string? Value,
-        string? Group,
-        bool IsSecret,
-        bool IsDynamic,
-        bool IsFound);
+        string? Group = null,
+        bool IsSecret = false,
+        bool IsDynamic = false,
+        bool IsFound = false);
 
     protected override void OnParametersSet()
     {
