@@ -1,6 +1,12 @@
 using Microsoft.FluentUI.AspNetCore.Components;
 using MudBlazor.Services;
+using Mythetech.Framework.Desktop.Updates;
+using Mythetech.Framework.Infrastructure;
+using Mythetech.Framework.Infrastructure.Files;
 using Mythetech.Framework.Infrastructure.MessageBus;
+using Mythetech.Framework.Infrastructure.Plugins;
+using Mythetech.Framework.Infrastructure.Secrets;
+using Mythetech.Framework.Infrastructure.Settings;
 using Solvelia.App;
 using Solvelia.App.Components;
 using Solvelia.Components;
@@ -29,6 +35,21 @@ namespace Solvelia.App
             services.AddSingleton<IMessageBus, InMemoryMessageBus>();
             services.AddSingleton<SolveliaAppState>();
             services.AddSingleton(configuration.GetSection("Solvelia").Get<AppConfiguration>() ?? new AppConfiguration());
+            services.AddSingleton(new AppDataFolder(configuration["Solvelia:DataDirectory"]
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Solvelia")));
+
+            services.AddSingleton<ISettingsProvider, JsonSettingsProvider>();
+            services.AddSettings<PluginSettings>();
+            services.AddSingleton<PluginLoader>();
+            services.AddSingleton<PluginState>();
+            services.AddSingleton<PluginContext>();
+            services.AddScoped<IPluginAssetLoader, JsPluginAssetLoader>();
+            services.AddSingleton<ISecretManager, JsonFileSecretManager>();
+            services.AddSingleton<SecretManagerState>();
+            services.AddSingleton<FeedUpdateService>();
+            services.AddSingleton<IUpdateService>(sp => sp.GetRequiredService<FeedUpdateService>());
+            services.AddScoped<IFileOpenService, DialogFileOpenService>();
+            services.AddScoped<ILinkOpenService, BrowserLinkOpenService>();
             return services;
         }
     }

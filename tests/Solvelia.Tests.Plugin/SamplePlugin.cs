@@ -1,0 +1,18 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Mythetech.Framework.Infrastructure.Plugins;
+
+namespace Solvelia.Tests.Plugin;
+
+public class SamplePluginManifest : PluginManifest
+{
+    public override string Id => "sample-plugin";
+
+    public override string Name => "Sample Plugin";
+}
+
+[PluginContextPanel("Sample", "sample-icon")]
+public class SamplePanel : ComponentBase
+{
+    protected override void BuildRenderTree(RenderTreeBuilder builder) => builder.AddContent(0, "Sample panel");
+}
