@@ -81,7 +81,7 @@ public class SolveliaAppState
     public async Task SetSystemColorMode()
     {
         if (_themeProvider != null)
-            IsDarkMode = await _themeProvider.GetSystemPreference();
+            IsDarkMode = await _themeProvider.GetSystemDarkModeAsync();
     }
 
     public void AddNetworkRequest(SolveliaNetworkRequest request)

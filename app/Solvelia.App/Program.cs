@@ -11,6 +11,8 @@ using Solvelia.App;
 using Solvelia.App.Components;
 using Solvelia.Components;
 using Solvelia.Components.Configuration;
+using Solvelia.Components.Services;
+using Solvelia.Components.Variables;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
@@ -36,7 +38,7 @@ namespace Solvelia.App
             services.AddSingleton<SolveliaAppState>();
             services.AddSingleton(configuration.GetSection("Solvelia").Get<AppConfiguration>() ?? new AppConfiguration());
             services.AddSingleton(new AppDataFolder(configuration["Solvelia:DataDirectory"]
-                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Solvelia")));
+                ?? Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Solvelia")));
 
             services.AddSingleton<ISettingsProvider, JsonSettingsProvider>();
             services.AddSettings<PluginSettings>();
@@ -50,6 +52,10 @@ namespace Solvelia.App
             services.AddSingleton<IUpdateService>(sp => sp.GetRequiredService<FeedUpdateService>());
             services.AddScoped<IFileOpenService, DialogFileOpenService>();
             services.AddScoped<ILinkOpenService, BrowserLinkOpenService>();
+
+            services.AddSingleton<VariableState>();
+            services.AddSingleton<IVariableService>(sp => sp.GetRequiredService<VariableState>());
+            services.AddSingleton<IVariableSubstitutionService, VariableSubstitutionService>();
             return services;
         }
     }

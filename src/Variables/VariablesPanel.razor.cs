@@ -267,7 +267,7 @@ public class VariablesPanel : ComponentBase, IDisposable
             stack.AddComponentParameter(8, "Elevation", 0);
             stack.AddComponentParameter(9, "RowClass", "text-truncate hover-error-zone");
             stack.AddComponentParameter(10, "Style", "overflow:hidden;");
-            stack.AddComponentParameter(11, "EditMode", DataGridEditMode.Form);
+            stack.AddComponentParameter(11, "EditMode", DataGridEditMode.Cell);
             stack.AddComponentParameter(12, "EditTrigger", DataGridEditTrigger.Manual);
             stack.AddComponentParameter(13, "CommittedItemChanges", EventCallback.Factory.Create<Variable>(this, UpdateVariable));
             stack.AddComponentParameter(14, "ReadOnly", false);

@@ -25,7 +25,19 @@ public class SolveliaTestContext : BunitContext
         Services.AddSolvelia(configuration);
     }
 
-    public IRenderedComponent<MudPopoverProvider> RenderPopovers() => Render<MudPopoverProvider>();
+    /// <summary>Where open menus and selects render, once RenderPopovers has run.</summary>
+    public IRenderedComponent<MudPopoverProvider> Popovers { get; private set; }
+
+    public IRenderedComponent<MudPopoverProvider> RenderPopovers() => Popovers = Render<MudPopoverProvider>();
+
+    /// <summary>The dialog provider (with popovers), where dialogs opened by a component render.</summary>
+    public IRenderedComponent<MudDialogProvider> RenderDialogs()
+    {
+        RenderPopovers();
+        return Render<MudDialogProvider>();
+    }
+
+    public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
     public new async ValueTask DisposeAsync()
     {

@@ -1,0 +1,143 @@
+using Bunit;
+using MudBlazor;
+using Mythetech.Framework.Infrastructure;
+using Solvelia.Components;
+using Solvelia.Components.Services;
+using Solvelia.Components.Variables;
+
+namespace Solvelia.Tests.Variables;
+
+public class VariablesTests
+{
+    [Fact]
+    public async Task The_panel_lists_environments_and_saves_an_edited_value()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.RenderDialogs();
+        var state = ctx.Get<VariableState>();
+        state.CreateVariable(Variable.Create("host", "one.example", false, VariableGroups.SystemGroup));
+        state.CreateVariable(Variable.Create("token", "abc", true, "dev"));
+
+        var panel = ctx.Render<VariablesPanel>();
+        Assert.Contains("Global", panel.Markup);
+        Assert.Contains("dev", panel.Markup);
+
+        var input = panel.FindAll("input").First(i => i.GetAttribute("value") == "one.example");
+        input.Change("two.example");
+        input.Blur();
+        Assert.Equal("two.example", Assert.Single(state.Variables, v => v.Key == "host").Value);
+        Assert.Equal("two.example", new VariableState(new AppDataFolder(ctx.DataDirectory)).Variables.Single(v => v.Key == "host").Value);
+    }
+
+    [Fact]
+    public async Task Deleting_a_variable_from_its_menu_can_be_undone()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.RenderDialogs();
+        var snackbars = ctx.Render<MudSnackbarProvider>();
+        var state = ctx.Get<VariableState>();
+        var variable = Variable.Create("host", "one.example", false, VariableGroups.SystemGroup);
+        state.CreateVariable(variable);
+        var panel = ctx.Render<VariablesPanel>();
+
+        panel.FindAll("tbody .mud-menu-activator").Last().Click();
+        ctx.Popovers.FindComponents<MudMenuItem>().Single(i => i.Markup.Contains("Delete Variable")).Find(".mud-menu-item").Click();
+        panel.WaitForAssertion(() => Assert.Empty(state.Variables));
+
+        snackbars.WaitForAssertion(() => snackbars.Find(".mud-snackbar-action-button").Click());
+        Assert.Equal(variable.Id, Assert.Single(state.Variables).Id);
+    }
+
+    [Fact]
+    public async Task The_preview_shows_resolved_values_and_hides_secrets_until_asked()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var dialogs = ctx.RenderDialogs();
+        var state = ctx.Get<VariableState>();
+        state.CreateVariable(Variable.Create("id", "$guid", false, VariableGroups.SystemGroup));
+        state.CreateVariable(Variable.Create("token", "s3cret", true, VariableGroups.SystemGroup));
+
+        await dialogs.InvokeAsync(() => ctx.Get<IDialogService>().ShowAsync<VariablePreviewDialog>("Preview",
+            new DialogParameters { { "Variables", state.Variables.ToList() } }));
+
+        dialogs.WaitForAssertion(() => Assert.Contains("{{token}}", dialogs.Markup));
+        Assert.DoesNotContain("s3cret", dialogs.Markup);
+        Assert.Matches("[0-9a-f]{8}-[0-9a-f]{4}-", dialogs.Markup);
+        dialogs.Find(".mud-dialog input[type=checkbox]").Change(true);
+        Assert.Contains("s3cret", dialogs.Markup);
+    }
+
+    [Fact]
+    public async Task The_help_lists_every_supported_dynamic_variable()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var dialogs = ctx.RenderDialogs();
+        await dialogs.InvokeAsync(() => ctx.Get<IDialogService>().ShowAsync<VariableHelpDialog>("Help"));
+        foreach (var name in DynamicVariableResolver.SupportedVariables)
+            Assert.Contains("{{" + name + "}}", dialogs.Markup);
+    }
+
+    [Fact]
+    public async Task The_secret_picker_searches_the_manager_and_returns_a_reference()
+    {
+        await using var ctx = new SolveliaTestContext();
+        File.WriteAllText(Path.Combine(ctx.DataDirectory, "secrets.json"),
+            """[{"key":"db-pass","name":"Database","value":"x"},{"key":"api-key","name":"API","value":"y"}]""");
+        var dialogs = ctx.RenderDialogs();
+        IDialogReference dialog = null;
+        await dialogs.InvokeAsync(async () => dialog = await ctx.Get<IDialogService>().ShowAsync<SecretPickerDialog>("Secret"));
+
+        dialogs.WaitForAssertion(() => Assert.Contains("api-key", dialogs.Markup));
+        dialogs.Find(".mud-dialog input[type=text]").Input("datab");
+        dialogs.WaitForAssertion(() => Assert.DoesNotContain("api-key", dialogs.Markup));
+        dialogs.FindAll(".mud-list-item").Single(e => e.TextContent.Contains("db-pass")).Click();
+        dialogs.FindAll(".mud-dialog-actions button").Last().Click();
+
+        Assert.Equal("$secret:db-pass", (await dialog.Result).Data);
+    }
+
+    [Fact]
+    public async Task The_environment_dropdown_sets_the_active_environment()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.RenderPopovers();
+        ctx.Get<VariableState>().CreateVariable(Variable.Create("Key", "Value", false, "staging"));
+        var dropdown = ctx.Render<EnvironmentDropdown>();
+
+        await dropdown.FindComponent<MudSelect<string>>().InvokeAsync(() => dropdown.FindComponent<MudSelect<string>>().Instance.SelectOption("staging"));
+        Assert.Equal("staging", ctx.Get<SolveliaAppState>().ActiveEnvironment);
+    }
+
+    [Fact]
+    public async Task Substitution_follows_the_environment_global_secret_and_dynamic_rules()
+    {
+        await using var ctx = new SolveliaTestContext();
+        File.WriteAllText(Path.Combine(ctx.DataDirectory, "secrets.json"), """[{"key":"pw","value":"hunter2"}]""");
+        var state = ctx.Get<VariableState>();
+        state.CreateVariable(Variable.Create("host", "global.example", false, VariableGroups.SystemGroup));
+        state.CreateVariable(Variable.Create("user", "admin", false, VariableGroups.SystemGroup));
+        state.CreateVariable(Variable.Create("HOST", "dev.example", false, "dev"));
+        state.CreateVariable(Variable.Create("other", "only-staging", false, "staging"));
+        state.CreateVariable(Variable.Create("password", "$secret:pw", false, VariableGroups.SystemGroup));
+        state.CreateVariable(Variable.Create("missing", "$secret:nope", false, VariableGroups.SystemGroup));
+        state.CreateVariable(Variable.Create("id", "$guid", false, VariableGroups.SystemGroup));
+        var service = ctx.Get<IVariableSubstitutionService>();
+
+        Assert.Equal("dev.example/admin", (await service.SubstituteVariablesAsync("{{host}}/{{user}}", "dev", false)).Value);
+        Assert.Equal("global.example {{other}} {{unknown}}", (await service.SubstituteVariablesAsync("{{host}} {{other}} {{unknown}}", null, false)).Value);
+
+        var secret = await service.SubstituteVariablesAsync("{{password}}", null, false);
+        Assert.Equal("hunter2", secret.Value);
+        Assert.True(secret.HasSecrets);
+        Assert.Equal("********", (await service.SubstituteVariablesAsync("{{password}}", null, true)).Value);
+
+        var failed = await service.SubstituteVariablesAsync("{{missing}}", null, false);
+        Assert.True(failed.HasErrors);
+        Assert.Equal("{{missing}}", failed.Value);
+
+        var first = (await service.SubstituteVariablesAsync("{{id}} {{$guid}}", null, false)).Value.Split(' ');
+        var second = (await service.SubstituteVariablesAsync("{{id}} {{$guid}}", null, false)).Value.Split(' ');
+        Assert.All(first.Concat(second), v => Assert.True(Guid.TryParse(v, out _)));
+        Assert.Equal(4, first.Concat(second).Distinct().Count());
+    }
+}
