@@ -11,6 +11,11 @@ using Solvelia.App;
 using Solvelia.App.Components;
 using Solvelia.Components;
 using Solvelia.Components.Configuration;
+using Solvelia.Components.History;
+using Solvelia.Components.Http;
+using Solvelia.Components.RequestContextPanel.Authentication;
+using Solvelia.Components.SessionStats;
+using Solvelia.Components.Settings;
 using Solvelia.Components.Services;
 using Solvelia.Components.Variables;
 
@@ -56,6 +61,15 @@ namespace Solvelia.App
             services.AddSingleton<VariableState>();
             services.AddSingleton<IVariableService>(sp => sp.GetRequiredService<VariableState>());
             services.AddSingleton<IVariableSubstitutionService, VariableSubstitutionService>();
+
+            services.AddSettings<RequestSettings>();
+            services.AddSettings<HistorySettings>();
+            services.AddSettings<SessionStatsSettings>();
+            services.AddSingleton<SettingsState>();
+            services.AddSingleton<RequestAuthenticationState>();
+            services.AddSingleton<SessionStatsState>();
+            services.AddSingleton<IHistoryService, HistoryService>();
+            services.AddSingleton<RequestSender>();
             return services;
         }
     }

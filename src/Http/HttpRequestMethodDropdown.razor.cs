@@ -144,7 +144,7 @@ public class HttpRequestMethodDropdown : SolveliaBaseComponent
                     _active = "";
                     StateHasChanged();
                 }));
-                items.AddAttribute(24, "onfocus", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+                items.AddAttribute(24, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, () =>
                 {
                     if (_active == "")
                     {
@@ -175,7 +175,7 @@ public class HttpRequestMethodDropdown : SolveliaBaseComponent
                     StateHasChanged();
                 }));
                 // Focus on the already active item clears the mark, so the highlight toggles off.
-                items.AddAttribute(34, "onfocus", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+                items.AddAttribute(34, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, () =>
                 {
                     if (_active.Equals(method, StringComparison.OrdinalIgnoreCase))
                     {

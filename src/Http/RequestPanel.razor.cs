@@ -390,13 +390,15 @@ public partial class RequestPanel
     /// Method comes from the dropdown, not from the request model.
     /// </summary>
     public string Method => _httpMethodDropdown?.SelectedMethod ?? "";
-    public string Address => _requestUri ?? "";
+    public string Address => AppState?.Active?.Request?.RequestUri ?? "";
 
     protected override void OnInitialized()
     {
         AppState.OnAppStateChanged += HandleAppStateChanged;
         AppState.OnActiveEnvironmentChanged += HandleEnvironmentChanged;
         AppState.OnActiveNetworkRequestChanged += HandleActiveNetworkRequestChanged;
+        AppState.OnFormatRequest += FormatDocumentAsync;
+        AppState.BodyContentProvider = async () => (await GetBodyContentAsync(), null);
     }
 
     public void Dispose()
@@ -406,6 +408,8 @@ public partial class RequestPanel
         AppState.OnAppStateChanged -= HandleAppStateChanged;
         AppState.OnActiveEnvironmentChanged -= HandleEnvironmentChanged;
         AppState.OnActiveNetworkRequestChanged -= HandleActiveNetworkRequestChanged;
+        AppState.OnFormatRequest -= FormatDocumentAsync;
+        AppState.BodyContentProvider = null;
     }
 
     private Guid? _previousActiveRequestId;
@@ -439,6 +443,7 @@ public partial class RequestPanel
         // Recorded before the yield so a later change event compares against this request rather
         // than an older one.
         _previousActiveRequestId = request?.Id;
+        LoadRequestHeaders();
 
         StateHasChanged();
         // Yield so the re-render for the new request runs before the editor is cleared or filled.
@@ -472,7 +477,7 @@ public partial class RequestPanel
     {
         // Only pushes the method into the dropdown when it differs, which avoids needless
         // SetMethod calls.
-        if (state?.Active?.Request?.Method?.Method != _httpMethodDropdown.SelectedMethod)
+        if (_httpMethodDropdown != null && state?.Active?.Request?.Method?.Method != _httpMethodDropdown.SelectedMethod)
         {
             await _httpMethodDropdown.SetMethod(state?.Active?.Request?.Method?.Method);
         }

@@ -23,6 +23,7 @@ public class FrameworkTests
         await using var ctx = new SolveliaTestContext();
         ctx.Services.AddSettings<SampleSettings>();
         var live = ctx.Services.GetRequiredService<SampleSettings>();
+        ctx.RenderPopovers();
         var panel = ctx.Render<SettingsPanel>();
         Assert.NotNull(panel.Find("#section-Sample"));
 

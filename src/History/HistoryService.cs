@@ -1,0 +1,76 @@
+using Mythetech.Framework.Infrastructure;
+using Mythetech.Framework.Infrastructure.Settings;
+using Solvelia.Components.Infrastructure;
+using Solvelia.Components.Theme;
+
+namespace Solvelia.Components.History;
+
+public interface IHistoryService
+{
+    event Action? HistoryChanged;
+
+    /// <summary>Stores the record; its request and response bodies only while "Save HTTP Content" is on.</summary>
+    void AddRecord(HistoryRecord record);
+
+    /// <summary>Copies of the records, newest first.</summary>
+    IEnumerable<HistoryRecord>? GetHistory();
+
+    void DeleteAllHistoryRecords();
+}
+
+public class HistorySettings : SettingsBase
+{
+    public override string SettingsId => "History";
+    public override string DisplayName => "History";
+    public override string Icon => SolveliaIcons.History;
+    public override int Order => 30;
+
+    [Setting(Label = "Save HTTP Content", Description = "Keep the request and the response of each history entry (needed for HAR export)")]
+    public bool SaveHttpContent { get; set; }
+}
+
+/// <summary>The history, kept in history.json in the app-data folder.</summary>
+public class HistoryService(AppDataFolder folder, ISettingsProvider settings) : IHistoryService
+{
+    private readonly object _lock = new();
+
+    public event Action? HistoryChanged;
+
+    private string Path => folder.File("history.json");
+
+    public void AddRecord(HistoryRecord record)
+    {
+        var saveContent = settings.GetSettings<HistorySettings>()?.SaveHttpContent == true;
+        lock (_lock)
+        {
+            var records = JsonFile.Read<List<HistoryRecord>>(Path) ?? [];
+            records.Add(new HistoryRecord
+            {
+                Id = record.Id,
+                Timestamp = record.Timestamp,
+                RequestId = record.RequestId,
+                RequestUri = record.RequestUri,
+                HttpMethod = record.HttpMethod,
+                StatusCode = record.StatusCode,
+                DisplayText = saveContent ? record.DisplayText : "",
+                Request = saveContent ? record.Request?.Copy() : null,
+                Response = saveContent ? record.Response : null,
+            });
+            JsonFile.Write(Path, records);
+        }
+        HistoryChanged?.Invoke();
+    }
+
+    public IEnumerable<HistoryRecord>? GetHistory()
+    {
+        lock (_lock)
+            return (JsonFile.Read<List<HistoryRecord>>(Path) ?? []).OrderByDescending(r => r.Timestamp).ToList();
+    }
+
+    public void DeleteAllHistoryRecords()
+    {
+        lock (_lock)
+            JsonFile.Write(Path, new List<HistoryRecord>());
+        HistoryChanged?.Invoke();
+    }
+}
