@@ -14,6 +14,8 @@ public class SolveliaTestContext : BunitContext
 {
     public string DataDirectory { get; } = Directory.CreateTempSubdirectory("solvelia-tests").FullName;
 
+    static SolveliaTestContext() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
     public SolveliaTestContext(Dictionary<string, string?>? settings = null)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
@@ -38,6 +40,14 @@ public class SolveliaTestContext : BunitContext
     }
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    /// <summary>Waits, up to ten seconds, for work that components finish after rendering.</summary>
+    public static async Task WaitUntil(Func<bool> condition)
+    {
+        for (var i = 0; i < 500 && !condition(); i++)
+            await Task.Delay(20);
+        Assert.True(condition());
+    }
 
     public new async ValueTask DisposeAsync()
     {

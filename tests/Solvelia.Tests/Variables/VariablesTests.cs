@@ -40,8 +40,8 @@ public class VariablesTests
         state.CreateVariable(variable);
         var panel = ctx.Render<VariablesPanel>();
 
-        panel.FindAll("tbody .mud-menu-activator").Last().Click();
-        ctx.Popovers.FindComponents<MudMenuItem>().Single(i => i.Markup.Contains("Delete Variable")).Find(".mud-menu-item").Click();
+        panel.WaitForAssertion(() => panel.FindAll("tbody .mud-menu-activator").Last().Click());
+        ctx.Popovers.WaitForAssertion(() => ctx.Popovers.FindAll(".mud-menu-item").Single(i => i.TextContent.Contains("Delete Variable")).Click());
         panel.WaitForAssertion(() => Assert.Empty(state.Variables));
 
         snackbars.WaitForAssertion(() => snackbars.Find(".mud-snackbar-action-button").Click());

@@ -1,0 +1,113 @@
+using Bunit;
+using MudBlazor;
+using Mythetech.Framework.Infrastructure.Settings;
+using Solvelia.Components;
+using Solvelia.Components.History;
+using Solvelia.Components.Http;
+using Solvelia.Components.Http.Models;
+using Solvelia.Components.SessionStats;
+using Solvelia.Components.Settings;
+
+namespace Solvelia.Tests.Http;
+
+public class RequestPagesTests
+{
+    [Fact]
+    public async Task A_request_typed_on_the_home_page_is_sent_and_its_response_shown()
+    {
+        await using var ctx = new SolveliaTestContext();
+        await using var server = await EchoServer.StartAsync();
+        ctx.RenderDialogs();
+        var page = ctx.Render<RequestsPage>();
+
+        page.Find("input.tokenized-input").Input(server.BaseUrl + "/hello?status=202");
+        page.FindAll("button.send-request-button").Single().Click();
+
+        page.WaitForAssertion(() => Assert.Contains("202", page.Find(".solvelia-metric-chip").TextContent), TimeSpan.FromSeconds(10));
+        var active = ctx.Get<SolveliaAppState>().Active!;
+        Assert.Contains("/hello", active.DisplayText);
+        page.WaitForAssertion(() => Assert.Equal("Send", page.Find("button.send-request-button").TextContent.Trim()));
+    }
+
+    [Fact]
+    public async Task New_tabs_take_the_default_method_and_can_be_duplicated_and_closed()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.RenderPopovers();
+        ctx.Get<ISettingsProvider>().GetSettings<RequestSettings>()!.DefaultHttpMethod = "POST";
+        var state = ctx.Get<SolveliaAppState>();
+        var tabs = ctx.Render<HttpRequestTabs>();
+        await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 1);
+
+        await tabs.Find("button.icon-btn-sm").ClickAsync(new());
+        Assert.Equal(2, state.NetworkRequests.Count);
+        Assert.Equal("POST", state.Active!.Request.Method!.Method);
+
+        var second = state.Active;
+        tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab .mud-menu")[1].ContextMenu(new Microsoft.AspNetCore.Components.Web.MouseEventArgs { Button = 2 }));
+        ctx.Popovers.WaitForAssertion(() => ctx.Popovers.FindAll(".mud-menu-item").Single(i => i.TextContent.Contains("Duplicate")).Click());
+        await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 3 && state.Active!.Id != second!.Id);
+        Assert.Equal("POST", state.Active.Request.Method!.Method);
+
+        tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab .mud-tabs-panel-header button")[0].Click());
+        await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 2);
+    }
+
+    [Fact]
+    public async Task The_history_lists_newest_first_and_loads_a_record_into_the_active_tab()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.RenderPopovers();
+        var history = ctx.Get<IHistoryService>();
+        history.AddRecord(new HistoryRecord { RequestUri = "http://old.example/", Timestamp = DateTimeOffset.UtcNow.AddHours(-1) });
+        history.AddRecord(new HistoryRecord { RequestUri = "http://new.example/", HttpMethod = System.Net.Http.HttpMethod.Delete });
+        var state = ctx.Get<SolveliaAppState>();
+        var tab = new SolveliaNetworkRequest();
+        state.AddNetworkRequest(tab);
+        state.SetActive(tab.Id);
+        var panel = ctx.Render<HistoryPanel>();
+
+        var rows = panel.FindAll(".mud-list-item");
+        Assert.Contains("new.example", rows[0].TextContent);
+        Assert.Contains("old.example", rows[1].TextContent);
+        rows[0].Click();
+        Assert.Equal("http://new.example/", state.Active!.Request.RequestUri);
+        Assert.Equal("DELETE", state.Active.Request.Method!.Method);
+    }
+
+    [Fact]
+    public async Task The_session_stats_panel_shows_recorded_requests_and_resets()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.RenderPopovers();
+        var stats = ctx.Get<SessionStatsState>();
+        var panel = ctx.Render<SessionStatsPanel>();
+        await panel.InvokeAsync(() =>
+        {
+            stats.RecordRequest("http://a.example/1", 200, 120);
+            stats.RecordRequest("http://a.example/2", 201, 80);
+            stats.RecordRequest("http://b.example/", 500, 50);
+        });
+
+        Assert.Contains("a.example", panel.Markup);
+        Assert.Contains("50ms", panel.Markup);
+        Assert.Equal(0, stats.SuccessStreak);
+        await panel.InvokeAsync(stats.Reset);
+        Assert.DoesNotContain("a.example", panel.Markup);
+    }
+
+    [Fact]
+    public async Task Format_request_and_the_body_text_reach_the_request_editor()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.RenderDialogs();
+        var page = ctx.Render<RequestsPage>();
+        var state = ctx.Get<SolveliaAppState>();
+
+        await page.InvokeAsync(state.TriggerFormatRequest);
+        page.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations, i => i.Arguments.Contains("editor.action.formatDocument")));
+        Assert.NotNull(state.BodyContentProvider);
+        await ctx.DisposeComponentsAsync();
+        Assert.Null(state.BodyContentProvider);
+    }
+}
