@@ -27,7 +27,8 @@ builder.Services.AddSolvelia(builder.Configuration);
 var app = builder.Build();
 app.UseAntiforgery();
 app.MapStaticAssets();
-app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+app.MapRazorComponents<App>().AddInteractiveServerRenderMode()
+    .AddAdditionalAssemblies(typeof(SolveliaAppState).Assembly);
 app.Run();
 
 namespace Solvelia.App
