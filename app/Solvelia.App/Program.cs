@@ -13,6 +13,7 @@ using Solvelia.Components;
 using Solvelia.Components.Configuration;
 using Solvelia.Components.History;
 using Solvelia.Components.Http;
+using Solvelia.Components.MockServer;
 using Solvelia.Components.RequestContextPanel.Authentication;
 using Solvelia.Components.SessionStats;
 using Solvelia.Components.Settings;
@@ -71,6 +72,7 @@ namespace Solvelia.App
             services.AddSingleton<SessionStatsState>();
             services.AddSingleton<IHistoryService, HistoryService>();
             services.AddSingleton<RequestSender>();
+            services.AddSingleton<MockServerState>();
             return services;
         }
     }

@@ -56,6 +56,13 @@ public partial class MockServerEdit : ComponentBase, IDisposable
     protected override void OnInitialized()
     {
         MockServerState.StateChanged += OnStateChanged;
+    }
+
+    protected override void OnParametersSet()
+    {
+        if (_configuration?.Id == Id)
+            return;
+        _selectedEndpoint = null;
         LoadConfiguration();
     }
 
