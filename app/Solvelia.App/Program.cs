@@ -10,6 +10,7 @@ using Mythetech.Framework.Infrastructure.Settings;
 using Solvelia.App;
 using Solvelia.App.Components;
 using Solvelia.Components;
+using Solvelia.Components.Collections;
 using Solvelia.Components.Configuration;
 using Solvelia.Components.History;
 using Solvelia.Components.Http;
@@ -73,6 +74,10 @@ namespace Solvelia.App
             services.AddSingleton<IHistoryService, HistoryService>();
             services.AddSingleton<RequestSender>();
             services.AddSingleton<MockServerState>();
+            services.AddSingleton<ICollectionsService, CollectionsService>();
+            services.AddSingleton<ICurlImporter, CurlImporter>();
+            services.AddSingleton<ICurlGenerator, CurlGenerator>();
+            services.AddSingleton<IHarExporter, HarExporter>();
             return services;
         }
     }

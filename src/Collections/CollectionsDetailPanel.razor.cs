@@ -55,6 +55,7 @@ public class CollectionsDetailPanel : ComponentBase
             // The filter text is passed in as the field's Input; the list is filtered against
             // _searchString on each render.
             header.AddComponentParameter(6, "Input", _searchString);
+            header.AddComponentParameter(38, "InputChanged", EventCallback.Factory.Create<string>(this, value => _searchString = value ?? ""));
             header.AddComponentParameter(7, "Class", "w-75");
             header.AddComponentParameter(8, "Placeholder", "Filter");
             header.AddComponentParameter(9, "Icon", SolveliaIcons.Filter);

@@ -147,7 +147,7 @@ public class CurlImportDialog : ComponentBase
                             }
                             // No body line appears for BodyType.None, so a request without a body
                             // shows only its method and URL.
-                            if (_parsedRequest.BodyType != BodyType.None)
+                            if (_parsedRequest.BodyType != RequestBodyType.None)
                             {
                                 __builder5.OpenComponent<SolveliaText>(64);
                                 __builder5.AddComponentParameter(65, "Typo", (object)Typo.caption);

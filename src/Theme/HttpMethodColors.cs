@@ -10,7 +10,7 @@ public static class HttpMethodColors
     public static string Options => "#3f51b5";
     public static string Head => "#009688";
     /// <summary>
-    /// Used for any method without its own property; given as rgb, not hex.
+    /// Used for any method without its own property.
     /// </summary>
-    public static string Default => "rgb(66, 66, 66)";
+    public static string Default => "#424242";
 }

@@ -11,6 +11,7 @@ namespace Solvelia.Tests;
 /// <summary>
 /// A server on 127.0.0.1 (a free port of its own) that answers every request with a JSON echo of
 /// its method, path, query, headers and body; "?status=N" sets the status, "?delay=ms" waits first.
+/// A path given in <c>documents</c> answers with that text instead.
 /// </summary>
 public sealed class EchoServer : IAsyncDisposable
 {
@@ -24,7 +25,7 @@ public sealed class EchoServer : IAsyncDisposable
         BaseUrl = baseUrl;
     }
 
-    public static async Task<EchoServer> StartAsync()
+    public static async Task<EchoServer> StartAsync(Dictionary<string, string>? documents = null)
     {
         var port = FreePort();
         var builder = WebApplication.CreateSlimBuilder();
@@ -33,6 +34,11 @@ public sealed class EchoServer : IAsyncDisposable
         var app = builder.Build();
         app.Run(async context =>
         {
+            if (documents?.TryGetValue(context.Request.Path.Value ?? "", out var document) == true)
+            {
+                await context.Response.WriteAsync(document);
+                return;
+            }
             var query = context.Request.Query;
             if (int.TryParse(query["delay"], out var delay))
                 await Task.Delay(delay, context.RequestAborted);
