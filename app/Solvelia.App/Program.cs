@@ -13,6 +13,7 @@ using Solvelia.Components;
 using Solvelia.Components.Collections;
 using Solvelia.Components.Configuration;
 using Solvelia.Components.History;
+using Solvelia.Components.Infrastructure.Keyboard;
 using Solvelia.Components.Http;
 using Solvelia.Components.MockServer;
 using Solvelia.Components.RequestContextPanel.Authentication;
@@ -68,6 +69,8 @@ namespace Solvelia.App
             services.AddSettings<RequestSettings>();
             services.AddSettings<HistorySettings>();
             services.AddSettings<SessionStatsSettings>();
+            services.AddSettings<EnvironmentSettings>();
+            services.AddSingleton<KeyboardShortcutsService>();
             services.AddSingleton<SettingsState>();
             services.AddSingleton<RequestAuthenticationState>();
             services.AddSingleton<SessionStatsState>();

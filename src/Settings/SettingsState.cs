@@ -15,6 +15,19 @@ public class SettingsState(ISettingsProvider provider)
 
     public string? DefaultHttpMethod => Requests.DefaultHttpMethod;
 
+    private EnvironmentSettings Environment => provider.GetSettings<EnvironmentSettings>()!;
+
+    /// <summary>The environment restored at start: the Environment section's Default Environment, saved on each change.</summary>
+    public string? LastActiveEnvironment
+    {
+        get => Environment.DefaultEnvironment;
+        set
+        {
+            Environment.DefaultEnvironment = value;
+            provider.SaveAsync(Environment).GetAwaiter().GetResult();
+        }
+    }
+
     public Task NotifyChangedAsync()
     {
         SettingsChanged?.Invoke(this);

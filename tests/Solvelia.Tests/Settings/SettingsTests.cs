@@ -1,0 +1,82 @@
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.FluentUI.AspNetCore.Components;
+using MudBlazor;
+using Mythetech.Framework.Infrastructure;
+using Mythetech.Framework.Infrastructure.Settings;
+using Solvelia.Components.Infrastructure.Keyboard;
+using Solvelia.Components.SessionStats;
+using Solvelia.Components.Settings;
+using Solvelia.Components.Variables;
+
+namespace Solvelia.Tests.Settings;
+
+public class SettingsTests
+{
+    private static async Task<IRenderedComponent<MudDialogProvider>> OpenDialog(SolveliaTestContext ctx, IRenderedComponent<MudDialogProvider>? dialogs = null)
+    {
+        dialogs ??= ctx.RenderDialogs();
+        await dialogs.InvokeAsync(() => ctx.Get<MudBlazor.IDialogService>().ShowAsync<SettingsDialog>("Settings"));
+        return dialogs;
+    }
+
+    private static void ToggleSessionStats(IRenderedComponent<MudDialogProvider> dialogs) =>
+        dialogs.WaitForAssertion(() => dialogs.Find("#section-SessionStats input[type=checkbox]").Change(false));
+
+    [Fact]
+    public async Task Done_saves_a_setting_and_notifies_while_cancel_drops_it()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var settingsState = ctx.Get<SettingsState>();
+        var changes = 0;
+        settingsState.SettingsChanged += _ => changes++;
+
+        var dialogs = await OpenDialog(ctx);
+        ToggleSessionStats(dialogs);
+        dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Cancel")).Click();
+        Assert.True(ctx.Get<SessionStatsSettings>().ShowSessionStats);
+        Assert.Equal(0, changes);
+
+        await OpenDialog(ctx, dialogs);
+        ToggleSessionStats(dialogs);
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Done")).Click());
+        await SolveliaTestContext.WaitUntil(() => changes == 1);
+        Assert.False(ctx.Get<SessionStatsSettings>().ShowSessionStats);
+        var reread = new JsonSettingsProvider(new AppDataFolder(ctx.DataDirectory), [new SettingsRegistration(typeof(SessionStatsSettings))]);
+        Assert.False(reread.GetSettings<SessionStatsSettings>()!.ShowSessionStats);
+    }
+
+    [Fact]
+    public async Task The_default_environment_editor_lists_environments_and_saves_the_choice()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.Get<VariableState>().CreateVariable(Variable.Create("Key", "Value", false, "staging"));
+        var dialogs = await OpenDialog(ctx);
+
+        var editor = dialogs.FindComponent<Solvelia.Components.Settings.Editors.EnvironmentSelectEditor>();
+        var select = editor.FindComponent<MudSelect<string>>();
+        Assert.Equal(["None", "Global", "staging"], select.FindComponents<MudSelectItem<string>>().Select(i => i.Instance.Value ?? "None"));
+        await select.InvokeAsync(() => select.Instance.SelectOption("staging"));
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Done")).Click());
+
+        await SolveliaTestContext.WaitUntil(() => ctx.Get<SettingsState>().LastActiveEnvironment == "staging");
+        var reread = new JsonSettingsProvider(new AppDataFolder(ctx.DataDirectory), [new SettingsRegistration(typeof(EnvironmentSettings))]);
+        Assert.Equal("staging", reread.GetSettings<EnvironmentSettings>()!.DefaultEnvironment);
+    }
+
+    [Fact]
+    public async Task A_shortcut_raises_its_callback_and_is_listed_in_the_keyboard_section()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var opened = 0;
+        ctx.Render<KeyboardShortcuts>(p => p.Add(x => x.OnOpenVariables, () => opened++));
+        var keys = ctx.Get<IKeyCodeService>();
+
+        await keys.Listeners.Single().OnKeyDownAsync(new FluentKeyCodeEventArgs { KeyCode = 'V', ShiftKey = true, AltKey = true });
+        await keys.Listeners.Single().OnKeyDownAsync(new FluentKeyCodeEventArgs { KeyCode = 'V', CtrlKey = true });
+        Assert.Equal(1, opened);
+
+        var dialogs = await OpenDialog(ctx);
+        dialogs.WaitForAssertion(() => Assert.Contains("Alt + Shift + V", dialogs.Find("#section-Keyboard").TextContent));
+    }
+}
