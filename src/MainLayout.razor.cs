@@ -133,6 +133,19 @@ public class MainLayout : LayoutComponentBase, IDisposable
         builder.CloseComponent();
         builder.OpenComponent<JsApiCommandProvider>(10);
         builder.CloseComponent();
+        // The consumers of the File and Tools menus' commands; a region keeps the numbering above.
+        builder.OpenRegion(10);
+        builder.OpenComponent<Http.Commands.SaveRequestConsumer>(0);
+        builder.CloseComponent();
+        builder.OpenComponent<Http.Commands.SaveResponseConsumer>(1);
+        builder.CloseComponent();
+        builder.OpenComponent<Http.Commands.ImportRequestConsumer>(2);
+        builder.CloseComponent();
+        builder.OpenComponent<Collections.Commands.ImportPostmanCollectionConsumer>(3);
+        builder.CloseComponent();
+        builder.OpenComponent<Collections.Commands.ImportBrunoCollectionConsumer>(4);
+        builder.CloseComponent();
+        builder.CloseRegion();
         builder.OpenComponent<Microsoft.FluentUI.AspNetCore.Components.FluentKeyCodeProvider>(11);
         builder.CloseComponent();
 
@@ -169,7 +182,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
 
                     // The title text opens this menu on right-click only, not on left-click.
                     stack.OpenComponent<MudMenu>(4);
-                    stack.AddComponentParameter(5, "ActivationEvent", MouseEvent.RightClick);
+                    stack.AddComponentParameter(5, "ActivationEvent", MudBlazor.MouseEvent.RightClick);
                     stack.AddComponentParameter(6, "AnchorOrigin", Origin.BottomLeft);
                     stack.AddComponentParameter(7, "TransformOrigin", Origin.TopLeft);
                     stack.AddComponentParameter(8, "Dense", true);
@@ -391,7 +404,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         try
         {
             // The Monaco theme follows dark mode: "vs-dark" when dark and "vs" when light.
-            await Editor.Global.SetTheme(JS, isDarkMode ? "vs-dark" : "vs");
+            await BlazorMonaco.Editor.Global.SetTheme(JS, isDarkMode ? "vs-dark" : "vs");
             StateHasChanged();
         }
         catch (Exception ex)

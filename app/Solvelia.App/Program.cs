@@ -13,6 +13,7 @@ using Solvelia.Components;
 using Solvelia.Components.Collections;
 using Solvelia.Components.Configuration;
 using Solvelia.Components.History;
+using Solvelia.Components.Infrastructure;
 using Solvelia.Components.Infrastructure.Keyboard;
 using Solvelia.Components.Http;
 using Solvelia.Components.MockServer;
@@ -81,6 +82,7 @@ namespace Solvelia.App
             services.AddSingleton<ICurlImporter, CurlImporter>();
             services.AddSingleton<ICurlGenerator, CurlGenerator>();
             services.AddSingleton<IHarExporter, HarExporter>();
+            services.AddSingleton<IAppAsyncInitializer, AppInitializer>();
             return services;
         }
     }

@@ -485,6 +485,7 @@ public class MenuBar : ComponentBase, IDisposable, IConsumer<UpdateAvailable>
             RequestBodyType.None => "none",
             RequestBodyType.Raw => "raw",
             RequestBodyType.FormData => "form-data",
+            RequestBodyType.MultipartFormData => "multipart-form-data",
             RequestBodyType.Binary => "binary",
             _ => "raw"
         };
