@@ -25,7 +25,9 @@ using Solvelia.Components.Variables;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
-builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+// The app state is shared by the one window; a closed window's circuit is dropped at once, so its
+// components stop listening to that state.
+builder.Services.AddRazorComponents().AddInteractiveServerComponents(options => options.DisconnectedCircuitMaxRetained = 0);
 builder.Services.AddSolvelia(builder.Configuration);
 
 var app = builder.Build();

@@ -27,6 +27,7 @@ public class SolveliaTheme : MudTheme
             AppbarBackground = "#1b1b20",
             DrawerBackground = "#1b1b20",
         };
+        LayoutProperties = new LayoutProperties { DrawerWidthLeft = "26vw" };
         Typography = new Typography { Default = new DefaultTypography { FontFamily = ["Roboto", "Helvetica", "Arial", "sans-serif"] } };
     }
 }

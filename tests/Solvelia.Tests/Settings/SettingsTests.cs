@@ -42,8 +42,8 @@ public class SettingsTests
         dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Done")).Click());
         await SolveliaTestContext.WaitUntil(() => changes == 1);
         Assert.False(ctx.Get<SessionStatsSettings>().ShowSessionStats);
-        var reread = new JsonSettingsProvider(new AppDataFolder(ctx.DataDirectory), [new SettingsRegistration(typeof(SessionStatsSettings))]);
-        Assert.False(reread.GetSettings<SessionStatsSettings>()!.ShowSessionStats);
+        Assert.False(new JsonSettingsProvider(new AppDataFolder(ctx.DataDirectory),
+            [new SettingsRegistration(typeof(SessionStatsSettings))]).GetSettings<SessionStatsSettings>()!.ShowSessionStats);
     }
 
     [Fact]
@@ -60,8 +60,8 @@ public class SettingsTests
         dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Done")).Click());
 
         await SolveliaTestContext.WaitUntil(() => ctx.Get<SettingsState>().LastActiveEnvironment == "staging");
-        var reread = new JsonSettingsProvider(new AppDataFolder(ctx.DataDirectory), [new SettingsRegistration(typeof(EnvironmentSettings))]);
-        Assert.Equal("staging", reread.GetSettings<EnvironmentSettings>()!.DefaultEnvironment);
+        await SolveliaTestContext.WaitUntil(() => new JsonSettingsProvider(new AppDataFolder(ctx.DataDirectory),
+            [new SettingsRegistration(typeof(EnvironmentSettings))]).GetSettings<EnvironmentSettings>()!.DefaultEnvironment == "staging");
     }
 
     [Fact]

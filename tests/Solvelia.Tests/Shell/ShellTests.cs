@@ -1,0 +1,167 @@
+using System.Text.Json;
+using AngleSharp.Dom;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using MudBlazor;
+using Mythetech.Framework.Infrastructure.MessageBus;
+using Solvelia.Components;
+using Solvelia.Components.Collections;
+using Solvelia.Components.History;
+using Solvelia.Components.Http.Models;
+using Solvelia.Components.Infrastructure;
+
+namespace Solvelia.Tests.Shell;
+
+public class ShellTests
+{
+    /// <summary>The app's layout as the router mounts it, with an empty page as its body.</summary>
+    private static IRenderedComponent<MainLayout> RenderLayout(SolveliaTestContext ctx) =>
+        ctx.Render<MainLayout>(p => p.Add(x => x.Body, (RenderFragment)(b => b.AddContent(0, "page"))));
+
+    /// <summary>Opens the app bar menu and its sub-menus along the path, then clicks the last item.</summary>
+    private static void ClickMenu(IRenderedComponent<MainLayout> layout, params string[] path)
+    {
+        layout.WaitForAssertion(() => layout.FindAll(".mud-appbar .mud-menu-activator").Single(a => a.TextContent.Trim() == path[0]).Click());
+        foreach (var label in path[1..^1])
+            layout.WaitForAssertion(() => layout.FindAll(".mud-popover-open .mud-menu-sub-menu-activator").Last(a => a.TextContent.Trim() == label).Click());
+        layout.WaitForAssertion(() => layout.FindAll(".mud-popover-open .mud-menu-item").Last(i => i.TextContent.Trim() == path[^1]).Click());
+    }
+
+    private static void TypeInDialog(IRenderedComponent<MainLayout> layout, string text, string button)
+    {
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog input, .mud-dialog textarea").Last().Input(text));
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog input, .mud-dialog textarea").Last().Change(text));
+        layout.WaitForAssertion(() =>
+        {
+            var target = layout.FindAll(".mud-dialog .mud-dialog-actions button").Last(b => b.TextContent.Trim() == button);
+            Assert.False(target.HasAttribute("disabled"));
+            target.Click();
+        });
+    }
+
+    [Fact]
+    public async Task A_side_item_opens_its_panel_and_closes_it_on_a_second_click()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var layout = RenderLayout(ctx);
+        var history = layout.FindAll(".app-context-panel button[aria-label=History]").Single();
+
+        history.Click();
+        layout.WaitForAssertion(() => Assert.Single(layout.FindComponents<HistoryPanel>()));
+        Assert.True(ctx.Get<SolveliaAppState>().SideBarOpen);
+        layout.FindAll(".app-context-panel button[aria-label=History]").Single().Click();
+        layout.WaitForAssertion(() => Assert.False(ctx.Get<SolveliaAppState>().SideBarOpen));
+    }
+
+    [Fact]
+    public async Task Tools_menu_items_create_a_collection_and_clear_history()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.Get<IHistoryService>().AddRecord(new HistoryRecord { RequestUri = "http://h/" });
+        var layout = RenderLayout(ctx);
+
+        ClickMenu(layout, "Tools", "Collections", "Create new");
+        layout.WaitForAssertion(() => Assert.Equal("Untitled", Assert.Single(ctx.Get<ICollectionsService>().GetCollections()).Name));
+
+        ClickMenu(layout, "Tools", "History", "Clear");
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog .mud-dialog-actions button").Last().Click());
+        layout.WaitForAssertion(() => Assert.Empty(ctx.Get<IHistoryService>().GetHistory()!));
+    }
+
+    [Fact]
+    public async Task Save_request_writes_a_file_that_import_request_opens_in_a_new_tab()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var state = ctx.Get<SolveliaAppState>();
+        var tab = new SolveliaNetworkRequest { Request = new HttpRequest { Method = System.Net.Http.HttpMethod.Put, RequestUri = "http://h/x", BodyType = RequestBodyType.MultipartFormData, FormData = new() { ["f"] = "1" } } };
+        state.AddNetworkRequest(tab);
+        state.SetActive(tab.Id);
+        var layout = RenderLayout(ctx);
+        var file = Path.Combine(ctx.DataDirectory, "saved.json");
+
+        ClickMenu(layout, "File", "Save Request");
+        TypeInDialog(layout, file, "OK");
+        await SolveliaTestContext.WaitUntil(() => File.Exists(file));
+        Assert.Equal("multipart-form-data", JsonDocument.Parse(File.ReadAllText(file)).RootElement.GetProperty("BodyType").GetString());
+
+        ClickMenu(layout, "File", "Import Request");
+        TypeInDialog(layout, file, "Open");
+        await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 2 && state.Active != tab);
+        Assert.Equal(("PUT", "http://h/x", RequestBodyType.MultipartFormData), (state.Active!.Request.Method!.Method, state.Active.Request.RequestUri, state.Active.Request.BodyType));
+    }
+
+    [Fact]
+    public async Task Save_response_writes_the_response_to_a_file_in_the_exports_folder()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var state = ctx.Get<SolveliaAppState>();
+        var tab = new SolveliaNetworkRequest { Response = new RequestResult { HttpStatusCode = System.Net.HttpStatusCode.Accepted, ResponseText = "done" } };
+        state.AddNetworkRequest(tab);
+        state.SetActive(tab.Id);
+        var layout = RenderLayout(ctx);
+
+        ClickMenu(layout, "File", "Save Response");
+        TypeInDialog(layout, "answer", "OK");
+        var file = Path.Combine(ctx.DataDirectory, "exports", "answer.json");
+        await SolveliaTestContext.WaitUntil(() => File.Exists(file));
+        Assert.Equal("done", JsonDocument.Parse(File.ReadAllText(file)).RootElement.GetProperty("ResponseText").GetString());
+    }
+
+    [Fact]
+    public async Task A_postman_collection_is_reviewed_and_saved()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var file = Path.Combine(ctx.DataDirectory, "postman.json");
+        File.WriteAllText(file, """
+            {"info":{"name":"Shop","schema":"https://schema.getpostman.com/json/collection/v2.1.0/collection.json"},
+             "item":[{"name":"Orders","item":[
+                {"name":"List","request":{"method":"GET","url":{"raw":"https://shop.example/orders"},"header":[{"key":"Accept","value":"application/json"},{"key":"Off","value":"x","disabled":true}]}},
+                {"name":"Create","request":{"method":"POST","url":"https://shop.example/orders","body":{"mode":"urlencoded","urlencoded":[{"key":"item","value":"pen"}]}}}]},
+              {"name":"Upload","request":{"method":"POST","url":"https://shop.example/files","body":{"mode":"formdata","formdata":[{"key":"file","type":"file","src":"/tmp/a.png"}]}}}]}
+            """);
+        var layout = RenderLayout(ctx);
+
+        ClickMenu(layout, "Tools", "Collections", "Import from", "Postman Collection");
+        TypeInDialog(layout, file, "Open");
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog .mud-dialog-actions button").Last(b => b.TextContent.Contains("Save")).Click());
+
+        await SolveliaTestContext.WaitUntil(() => ctx.Get<ICollectionsService>().GetCollections().Count == 1);
+        var collection = ctx.Get<ICollectionsService>().GetCollections().Single();
+        Assert.Equal("Shop", collection.Name);
+        Assert.Equal(["GET https://shop.example/orders", "POST https://shop.example/orders", "POST https://shop.example/files"], collection.Requests.Select(r => $"{r.Method} {r.RequestUri}"));
+        Assert.Equal([new("Accept", "application/json")], collection.Requests[0].Headers);
+        Assert.Equal(("pen", RequestBodyType.FormData), (collection.Requests[1].FormData["item"], collection.Requests[1].BodyType));
+        Assert.Equal("@/tmp/a.png", collection.Requests[2].FormData["file"]);
+    }
+
+    [Fact]
+    public async Task Bruno_files_of_one_folder_become_one_collection()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var folder = Directory.CreateDirectory(Path.Combine(ctx.DataDirectory, "Pets")).FullName;
+        File.WriteAllText(Path.Combine(folder, "list.bru"), "meta {\n  name: List pets\n  type: http\n}\n\nget {\n  url: https://pets.example/pets?x=1\n  body: none\n}\n\nheaders {\n  Accept: application/json\n  ~X-Off: 1\n}\n");
+        File.WriteAllText(Path.Combine(folder, "add.bru"), "meta {\n  name: Add pet\n}\n\npost {\n  url: https://pets.example/pets\n}\n\nbody:json {\n  {\n    \"name\": \"Rex\"\n  }\n}\n");
+        var layout = RenderLayout(ctx);
+
+        ClickMenu(layout, "Tools", "Collections", "Import from", "Bruno Collection");
+        TypeInDialog(layout, Path.Combine(folder, "list.bru") + "\n" + Path.Combine(folder, "add.bru"), "Open");
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog .mud-dialog-actions button").Last(b => b.TextContent.Contains("Save")).Click());
+
+        await SolveliaTestContext.WaitUntil(() => ctx.Get<ICollectionsService>().GetCollections().Count == 1);
+        var collection = ctx.Get<ICollectionsService>().GetCollections().Single();
+        Assert.Equal("Pets", collection.Name);
+        Assert.Equal("GET https://pets.example/pets?x=1", $"{collection.Requests[0].Method} {collection.Requests[0].RequestUri}");
+        Assert.Equal([new("Accept", "application/json")], collection.Requests[0].Headers);
+        Assert.Equal("{\n  \"name\": \"Rex\"\n}", collection.Requests[1].RawBody);
+        Assert.Equal(RequestBodyType.Raw, collection.Requests[1].BodyType);
+    }
+
+    [Fact]
+    public async Task A_copy_command_on_the_bus_reaches_the_clipboard()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var layout = RenderLayout(ctx);
+        await layout.InvokeAsync(() => ctx.Get<IMessageBus>().PublishAsync(new CopyToClipboard("copied text")));
+        layout.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations.ToList(), i => i.Arguments.Contains("copied text")));
+    }
+}
