@@ -7,6 +7,7 @@ using Solvelia.Components.Http;
 using Solvelia.Components.Http.Models;
 using Solvelia.Components.SessionStats;
 using Solvelia.Components.Settings;
+using Solvelia.Components.Shared;
 
 namespace Solvelia.Tests.Http;
 
@@ -109,5 +110,48 @@ public class RequestPagesTests
         Assert.NotNull(state.BodyContentProvider);
         await ctx.DisposeComponentsAsync();
         Assert.Null(state.BodyContentProvider);
+    }
+
+    [Fact]
+    public async Task Headers_and_query_parameters_edited_on_the_page_reach_the_request()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var dialogs = ctx.RenderDialogs();
+        var page = ctx.Render<RequestsPage>();
+        var request = ctx.Get<SolveliaAppState>().Active!.Request;
+        var views = page.FindComponent<PanelViewDropdown<RequestPanelViewType>>();
+
+        await views.InvokeAsync(() => views.Instance.ValueChanged.InvokeAsync(RequestPanelViewType.Headers));
+        page.WaitForAssertion(() => page.FindComponents<SolveliaIconButton>().Single(b => b.Instance.Tooltip == "Add Header").Find("button").Click());
+        page.WaitForAssertion(() => page.Find("input[placeholder=Key]").Change("X-Trace"));
+        page.Find("input[placeholder=Value]").Change("on");
+        Assert.Equal([new("X-Trace", "on")], request.Headers);
+
+        request.RequestUri = "http://h/items?a=1";
+        await views.InvokeAsync(() => views.Instance.ValueChanged.InvokeAsync(RequestPanelViewType.QueryParams));
+        page.WaitForAssertion(() => page.FindAll("tbody tr").First().Click());
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog input").Single(i => i.GetAttribute("value") == "1").Change("2"));
+        dialogs.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").Click();
+        page.WaitForAssertion(() => Assert.Equal("http://h/items?a=2", request.RequestUri));
+    }
+
+    [Fact]
+    public async Task The_preview_shows_the_resolved_request_with_secrets_masked()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var dialogs = ctx.RenderDialogs();
+        ctx.Get<Solvelia.Components.Variables.VariableState>().CreateVariable(Solvelia.Components.Variables.Variable.Create("host", "api.example", false, "Global"));
+        ctx.Get<Solvelia.Components.Variables.VariableState>().CreateVariable(Solvelia.Components.Variables.Variable.Create("token", "t0p", true, "Global"));
+        var page = ctx.Render<RequestsPage>();
+        var request = ctx.Get<SolveliaAppState>().Active!.Request;
+        request.RequestUri = "https://{{host}}/v1";
+        request.Headers = [new("X-Token", "{{token}}")];
+
+        page.FindComponents<SolveliaIconButton>().Single(b => b.Instance.Tooltip == "Preview resolved request").Find("button").Click();
+
+        dialogs.WaitForAssertion(() => Assert.Contains("https://api.example/v1", dialogs.Markup));
+        Assert.DoesNotContain("t0p", dialogs.Markup);
+        dialogs.Find(".mud-dialog input[type=checkbox]").Change(true);
+        dialogs.WaitForAssertion(() => Assert.Contains("t0p", dialogs.Markup));
     }
 }
