@@ -477,7 +477,7 @@ public partial class RequestPanel
     {
         // Only pushes the method into the dropdown when it differs, which avoids needless
         // SetMethod calls.
-        if (_httpMethodDropdown != null && state?.Active?.Request?.Method?.Method != _httpMethodDropdown.SelectedMethod)
+        if (_httpMethodDropdown != null && state?.Active?.Request != null && state.Active.Request.Method?.Method != _httpMethodDropdown.SelectedMethod)
         {
             await _httpMethodDropdown.SetMethod(state?.Active?.Request?.Method?.Method);
         }

@@ -188,9 +188,9 @@ namespace Solvelia.Components.Shared
 
                     var replacement = DynamicTabs.ActivePanel;
 
-                    // If no panel remains, replacement is null and reading its ID throws before
+                    // If no panel remains, replacement is null and no item becomes active before
                     // the empty case below.
-                    var newActive = Items.FirstOrDefault(x => ((SolveliaNetworkRequest)(object)x).Id.Equals((Guid)replacement.ID));
+                    var newActive = replacement == null ? default : Items.FirstOrDefault(x => ((SolveliaNetworkRequest)(object)x).Id.Equals((Guid)replacement.ID));
 
                     await TabChanged.InvokeAsync(newActive);
 

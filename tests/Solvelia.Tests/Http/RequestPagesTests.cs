@@ -52,6 +52,11 @@ public class RequestPagesTests
 
         tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab .mud-tabs-panel-header button")[0].Click());
         await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 2);
+
+        var remaining = state.NetworkRequests.ToList();
+        foreach (var _ in remaining)
+            tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab .mud-tabs-panel-header button")[0].Click());
+        await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 1 && !remaining.Contains(state.Active!));
     }
 
     [Fact]
