@@ -51,7 +51,8 @@ public partial class ContextPanel : ComponentBase, IDisposable
     private ContextPanelItem? _activeItem = null;
 
     /// <summary>
-    /// Any value other than "light" (case-insensitive), including "system", sets dark mode.
+    /// "light" sets light mode, "system" follows the system's preference, any other value sets
+    /// dark mode.
     /// </summary>
     protected async Task HandleColorModeChanged(string s)
     {
@@ -62,6 +63,10 @@ public partial class ContextPanel : ComponentBase, IDisposable
         if (s.Equals("light", StringComparison.OrdinalIgnoreCase))
         {
             AppState.IsDarkMode = false;
+        }
+        else if (s.Equals("system", StringComparison.OrdinalIgnoreCase))
+        {
+            await AppState.SetSystemColorMode();
         }
         else
         {
