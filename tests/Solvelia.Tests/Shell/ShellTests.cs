@@ -164,4 +164,44 @@ public class ShellTests
         await layout.InvokeAsync(() => ctx.Get<IMessageBus>().PublishAsync(new CopyToClipboard("copied text")));
         layout.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations.ToList(), i => i.Arguments.Contains("copied text")));
     }
+
+    [Fact]
+    public async Task An_openapi_document_imported_from_the_tools_menu_is_saved_as_a_collection()
+    {
+        await using var ctx = new SolveliaTestContext();
+        await using var server = await EchoServer.StartAsync(new()
+        {
+            ["/openapi.json"] = """{"openapi":"3.0.1","info":{"title":"Shop","version":"1"},"paths":{"/orders":{"get":{"responses":{"200":{"description":"ok"}}}}}}""",
+        });
+        var layout = RenderLayout(ctx);
+
+        ClickMenu(layout, "Tools", "Collections", "Import from", "OpenAPI");
+        layout.WaitForAssertion(() => layout.Find(".mud-dialog input[placeholder=Url]").Change(server.BaseUrl + "/openapi.json"));
+        layout.WaitForAssertion(() =>
+        {
+            var import = layout.FindAll(".mud-dialog .mud-dialog-actions button").Last();
+            Assert.False(import.HasAttribute("disabled"));
+            import.Click();
+        });
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog .mud-dialog-actions button").Single(b => b.TextContent.Trim() == "Save").Click());
+
+        await SolveliaTestContext.WaitUntil(() => ctx.Get<ICollectionsService>().GetCollections().Count == 1);
+        var collection = ctx.Get<ICollectionsService>().GetCollections().Single();
+        Assert.Equal("Shop", collection.Name);
+        Assert.Equal("GET " + server.BaseUrl + "/orders", $"{collection.Requests[0].Method} {collection.Requests[0].RequestUri}");
+    }
+
+    [Fact]
+    public async Task The_last_request_is_exported_as_har()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var state = ctx.Get<SolveliaAppState>();
+        var tab = new SolveliaNetworkRequest { Request = new HttpRequest { RequestUri = "http://h/a?x=1" }, Response = new RequestResult { HttpStatusCode = System.Net.HttpStatusCode.OK, ResponseText = "ok" } };
+        state.AddNetworkRequest(tab);
+        state.SetActive(tab.Id);
+        var layout = RenderLayout(ctx);
+
+        ClickMenu(layout, "Tools", "History", "Export last request as HAR");
+        layout.WaitForAssertion(() => Assert.Contains("\"url\": \"http://h/a?x=1\"", layout.Find(".mud-dialog textarea").GetAttribute("value") ?? layout.Find(".mud-dialog textarea").TextContent));
+    }
 }
