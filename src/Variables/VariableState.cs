@@ -1,5 +1,5 @@
-using System.Text.Json;
 using Mythetech.Framework.Infrastructure;
+using Solvelia.Components.Infrastructure;
 
 namespace Solvelia.Components.Variables;
 
@@ -60,15 +60,14 @@ public class VariableState : IVariableService
 
     private void Load()
     {
-        if (File.Exists(_path))
-            _variables = JsonSerializer.Deserialize<List<Variable>>(File.ReadAllText(_path)) ?? [];
+        _variables = JsonFile.Read<List<Variable>>(_path) ?? [];
         BuildEnvironments();
         StateChanged?.Invoke();
     }
 
     private void Changed()
     {
-        File.WriteAllText(_path, JsonSerializer.Serialize(_variables));
+        JsonFile.Write(_path, _variables);
         BuildEnvironments();
         StateChanged?.Invoke();
     }

@@ -19,6 +19,7 @@ public class RequestPagesTests
         await using var ctx = new SolveliaTestContext();
         await using var server = await EchoServer.StartAsync();
         ctx.RenderDialogs();
+        ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
         var page = ctx.Render<RequestsPage>();
 
         page.Find("input.tokenized-input").Input(server.BaseUrl + "/hello?status=202");
@@ -107,6 +108,7 @@ public class RequestPagesTests
     {
         await using var ctx = new SolveliaTestContext();
         ctx.RenderDialogs();
+        ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
         var page = ctx.Render<RequestsPage>();
         var state = ctx.Get<SolveliaAppState>();
 
@@ -122,6 +124,7 @@ public class RequestPagesTests
     {
         await using var ctx = new SolveliaTestContext();
         var dialogs = ctx.RenderDialogs();
+        ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
         var page = ctx.Render<RequestsPage>();
         var request = ctx.Get<SolveliaAppState>().Active!.Request;
         var views = page.FindComponent<PanelViewDropdown<RequestPanelViewType>>();
@@ -147,6 +150,7 @@ public class RequestPagesTests
         var dialogs = ctx.RenderDialogs();
         ctx.Get<Solvelia.Components.Variables.VariableState>().CreateVariable(Solvelia.Components.Variables.Variable.Create("host", "api.example", false, "Global"));
         ctx.Get<Solvelia.Components.Variables.VariableState>().CreateVariable(Solvelia.Components.Variables.Variable.Create("token", "t0p", true, "Global"));
+        ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
         var page = ctx.Render<RequestsPage>();
         var request = ctx.Get<SolveliaAppState>().Active!.Request;
         request.RequestUri = "https://{{host}}/v1";
