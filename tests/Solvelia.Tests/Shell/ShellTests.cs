@@ -204,4 +204,20 @@ public class ShellTests
         ClickMenu(layout, "Tools", "History", "Export last request as HAR");
         layout.WaitForAssertion(() => Assert.Contains("\"url\": \"http://h/a?x=1\"", layout.Find(".mud-dialog textarea").GetAttribute("value") ?? layout.Find(".mud-dialog textarea").TextContent));
     }
+
+    [Fact]
+    public async Task The_last_environment_is_restored_at_start_and_each_switch_is_saved()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.Get<Solvelia.Components.Variables.VariableState>().CreateVariable(Solvelia.Components.Variables.Variable.Create("k", "v", false, "dev"));
+        var settings = ctx.Get<Solvelia.Components.Settings.SettingsState>();
+        settings.LastActiveEnvironment = "dev";
+        var state = ctx.Get<SolveliaAppState>();
+
+        var layout = RenderLayout(ctx);
+
+        await SolveliaTestContext.WaitUntil(() => state.ActiveEnvironment == "dev");
+        await layout.InvokeAsync(() => state.ActiveEnvironment = "Global");
+        Assert.Equal("Global", settings.LastActiveEnvironment);
+    }
 }

@@ -38,7 +38,7 @@ public class JsonSettingsProvider : ISettingsProvider
     public async Task SaveAsync(SettingsBase settings)
     {
         var values = SettingProperties(settings.GetType()).ToDictionary(p => p.Name, p => p.GetValue(settings));
-        await File.WriteAllTextAsync(PathOf(settings.SettingsId), JsonSerializer.Serialize(values));
+        await File.WriteAllTextAsync(PathOf(settings.SettingsId), JsonSerializer.Serialize(values)).ConfigureAwait(false);
     }
 
     /// <summary>The public read/write properties marked [Setting].</summary>
