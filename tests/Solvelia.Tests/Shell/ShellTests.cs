@@ -220,4 +220,22 @@ public class ShellTests
         await layout.InvokeAsync(() => state.ActiveEnvironment = "Global");
         Assert.Equal("Global", settings.LastActiveEnvironment);
     }
+
+    [Fact]
+    public async Task Colour_mode_and_the_about_dialog_work_from_the_side_strip()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var layout = RenderLayout(ctx);
+        var state = ctx.Get<SolveliaAppState>();
+
+        layout.WaitForAssertion(() => layout.FindAll(".app-context-panel .mud-menu .mud-menu-activator").Last().Click());
+        layout.WaitForAssertion(() => layout.FindComponents<Solvelia.Components.AppContextPanel.ToggleIcon>()
+            .Single(t => t.Instance.Value == "dark").Find(".mud-toggle-item").Click());
+        layout.WaitForAssertion(() => Assert.True(state.IsDarkMode));
+
+        layout.FindAll(".app-context-panel > button, .app-context-panel .mud-icon-button")[0].Click();
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Source").Click());
+        layout.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations.ToList(), i => i.Identifier == "open"
+            && i.Arguments.Contains(ctx.Get<Solvelia.Components.Configuration.AppConfiguration>().GitHubUrl)));
+    }
 }
