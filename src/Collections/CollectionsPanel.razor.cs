@@ -123,6 +123,7 @@ public partial class CollectionsPanel
             {
                 Snackbar.AddSolveliaSuccess("Request added", opts => opts.SuccessIcon = SolveliaIcons.CollectionItemAdded);
                 CollectionsService.AddRequestToCollection(collection.Id, result.Data as RequestModel);
+                ReloadCollections();
             }
             catch (Exception)
             {
@@ -157,13 +158,17 @@ public partial class CollectionsPanel
 
     }
 
-    /// <summary>
-    /// Only the service is updated here, and the local list is not reloaded, so until _collections
-    /// is refreshed elsewhere, the restored request stays absent from the panel.
-    /// </summary>
     private void RestoreRequest(Collection collection, RequestModel request)
     {
         CollectionsService.AddRequestToCollection(collection.Id, request);
+        ReloadCollections();
+    }
+
+    /// <summary>Reloads the list from the service and points the open collection at its new copy.</summary>
+    private void ReloadCollections()
+    {
+        _collections = CollectionsService.GetCollections();
+        _selectedCollection = _collections.FirstOrDefault(x => x.Id == _selectedCollection?.Id);
         StateHasChanged();
     }
 
@@ -196,8 +201,7 @@ public partial class CollectionsPanel
                 // Saves the whole collection holding the request, then reloads so the cards
                 // reflect what the service stored.
                 CollectionsService.UpdateCollection(collection);
-                _collections = CollectionsService.GetCollections();
-                StateHasChanged();
+                ReloadCollections();
                 Snackbar.Add("Updated request successfully", Severity.Success);
             }
             catch (Exception)

@@ -1,8 +1,10 @@
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Solvelia.App;
+using Solvelia.Components;
 
 namespace Solvelia.Tests;
 
@@ -40,6 +42,18 @@ public class SolveliaTestContext : BunitContext
     }
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    /// <summary>The app's layout as the router mounts it, with an empty page as its body.</summary>
+    public IRenderedComponent<MainLayout> RenderLayout() =>
+        Render<MainLayout>(p => p.Add(x => x.Body, (RenderFragment)(b => b.AddContent(0, "page"))));
+
+    /// <summary>Opens a side panel as a user does: the layout, then the side item's button.</summary>
+    public IRenderedComponent<MainLayout> OpenSideItem(string title)
+    {
+        var layout = RenderLayout();
+        layout.WaitForAssertion(() => layout.Find($".app-context-panel button[aria-label='{title}']").Click());
+        return layout;
+    }
 
     /// <summary>Waits, up to ten seconds, for work that components finish after rendering.</summary>
     public static async Task WaitUntil(Func<bool> condition)

@@ -17,13 +17,11 @@ public class CollectionsTests
         component.WaitForAssertion(() => component.FindComponents<SolveliaIconButton>().Where(b => b.Instance.Tooltip == tooltip).ElementAt(index).Find("button").Click());
 
     [Fact]
-    public async Task The_panel_creates_opens_renames_and_deletes_a_collection_with_undo()
+    public async Task The_side_panel_creates_opens_renames_and_deletes_a_collection_with_undo()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderDialogs();
-        var snackbars = ctx.Render<MudSnackbarProvider>();
         var service = ctx.Get<ICollectionsService>();
-        IRenderedComponent<IComponent> panel = ctx.Render<CollectionsPanel>();
+        IRenderedComponent<IComponent> panel = ctx.OpenSideItem("Collections");
 
         panel.WaitForAssertion(() => panel.FindAll("button").Single(b => b.TextContent.Contains("Add Collection")).Click());
         ClickIcon(panel, "Create Collection");
@@ -40,15 +38,46 @@ public class CollectionsTests
         panel.WaitForAssertion(() => panel.FindComponents<CollectionCard>().Single(c => c.Instance.Collection.Name == "Renamed")
             .FindComponents<SolveliaIconButton>().First().Find("button").Click());
         panel.WaitForAssertion(() => Assert.DoesNotContain(service.GetCollections(), c => c.Id == renamed.Id));
-        snackbars.WaitForAssertion(() => snackbars.Find(".mud-snackbar-action-button").Click());
+        panel.WaitForAssertion(() => panel.FindAll(".mud-snackbar-action-button").Last().Click());
         panel.WaitForAssertion(() => Assert.Contains(service.GetCollections(), c => c.Name == "Renamed"));
+    }
+
+    [Fact]
+    public async Task The_request_list_shows_what_is_saved_after_add_edit_delete_and_undo()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var service = ctx.Get<ICollectionsService>();
+        service.CreateCollection("Api");
+        IRenderedComponent<IComponent> panel = ctx.OpenSideItem("Collections");
+        void SaveRequestDialog(string uri)
+        {
+            panel.WaitForAssertion(() => panel.FindAll(".mud-dialog input").Last().Change(uri));
+            panel.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").Click();
+        }
+        string[] Listed() => panel.FindAll(".collection-detail-item").Select(r => r.TextContent).ToArray();
+
+        ClickIcon(panel, "Add Request");
+        SaveRequestDialog("http://h/new");
+        panel.WaitForAssertion(() => panel.Find(".collection-card-clickable").Click());
+        panel.WaitForAssertion(() => Assert.Contains("http://h/new", Assert.Single(Listed())));
+
+        ClickIcon(panel, "Delete");
+        panel.WaitForAssertion(() => Assert.Empty(Listed()));
+        panel.WaitForAssertion(() => panel.FindAll(".mud-snackbar-action-button").Last().Click());
+        panel.WaitForAssertion(() => Assert.Contains("http://h/new", Assert.Single(Listed())));
+
+        ClickIcon(panel, "Edit");
+        SaveRequestDialog("http://h/edited");
+        panel.WaitForAssertion(() => Assert.Contains("http://h/edited", Assert.Single(Listed())));
+        ClickIcon(panel, "Delete");
+        panel.WaitForAssertion(() => Assert.Empty(Listed()));
+        Assert.Empty(service.GetCollections().Single().Requests);
     }
 
     [Fact]
     public async Task The_detail_view_filters_loads_a_request_and_makes_a_mock_endpoint()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderDialogs();
         var service = ctx.Get<ICollectionsService>();
         service.CreateCollection("Api", [
             new HttpRequest { Method = HttpMethod.Get, RequestUri = "http://api.example/users" },
@@ -58,7 +87,7 @@ public class CollectionsTests
         var tab = new SolveliaNetworkRequest();
         state.AddNetworkRequest(tab);
         state.SetActive(tab.Id);
-        IRenderedComponent<IComponent> panel = ctx.Render<CollectionsPanel>();
+        IRenderedComponent<IComponent> panel = ctx.OpenSideItem("Collections");
         panel.WaitForAssertion(() => panel.Find(".collection-card-clickable").Click());
 
         panel.Find("input[placeholder=Filter]").Change("orders");

@@ -14,9 +14,7 @@ namespace Solvelia.Tests.Shell;
 
 public class ShellTests
 {
-    /// <summary>The app's layout as the router mounts it, with an empty page as its body.</summary>
-    private static IRenderedComponent<MainLayout> RenderLayout(SolveliaTestContext ctx) =>
-        ctx.Render<MainLayout>(p => p.Add(x => x.Body, (RenderFragment)(b => b.AddContent(0, "page"))));
+    private static IRenderedComponent<MainLayout> RenderLayout(SolveliaTestContext ctx) => ctx.RenderLayout();
 
     /// <summary>Opens the app bar menu and its sub-menus along the path, then clicks the last item.</summary>
     private static void ClickMenu(IRenderedComponent<MainLayout> layout, params string[] path)
@@ -116,8 +114,8 @@ public class ShellTests
             {"info":{"name":"Shop","schema":"https://schema.getpostman.com/json/collection/v2.1.0/collection.json"},
              "item":[{"name":"Orders","item":[
                 {"name":"List","request":{"method":"GET","url":{"raw":"https://shop.example/orders"},"header":[{"key":"Accept","value":"application/json"},{"key":"Off","value":"x","disabled":true}]}},
-                {"name":"Create","request":{"method":"POST","url":"https://shop.example/orders","body":{"mode":"urlencoded","urlencoded":[{"key":"item","value":"pen"}]}}}]},
-              {"name":"Upload","request":{"method":"POST","url":"https://shop.example/files","body":{"mode":"formdata","formdata":[{"key":"file","type":"file","src":"/tmp/a.png"}]}}}]}
+                {"name":"Create","request":{"method":"POST","url":"https://shop.example/orders","body":{"mode":"urlencoded","urlencoded":[{"key":"item","value":"pen"},{"key":"item","value":"ink"}]}}}]},
+              {"name":"Upload","request":{"method":"POST","url":"https://shop.example/files","body":{"mode":"formdata","formdata":[{"key":"file","value":"old"},{"key":"file","type":"file","src":"/tmp/a.png"}]}}}]}
             """);
         var layout = RenderLayout(ctx);
 
@@ -130,7 +128,7 @@ public class ShellTests
         Assert.Equal("Shop", collection.Name);
         Assert.Equal(["GET https://shop.example/orders", "POST https://shop.example/orders", "POST https://shop.example/files"], collection.Requests.Select(r => $"{r.Method} {r.RequestUri}"));
         Assert.Equal([new("Accept", "application/json")], collection.Requests[0].Headers);
-        Assert.Equal(("pen", RequestBodyType.FormData), (collection.Requests[1].FormData["item"], collection.Requests[1].BodyType));
+        Assert.Equal(("ink", RequestBodyType.FormData), (collection.Requests[1].FormData["item"], collection.Requests[1].BodyType));
         Assert.Equal("@/tmp/a.png", collection.Requests[2].FormData["file"]);
     }
 
