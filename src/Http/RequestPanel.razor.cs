@@ -53,18 +53,8 @@ public partial class RequestPanel
             AppState.Active.Request.BodyType = newBodyType;
         }
 
+        // Switching to raw creates the editor anew; its OnDidInit fills it from the model.
         StateHasChanged();
-
-        // Editor only renders for raw body type; if switching to raw, the editor will be created
-        // Monaco editor needs to be synced after the component re-renders and the editor is created
-        if (newBodyType == RequestBodyType.Raw)
-        {
-            // Task.Yield lets the re-render triggered by StateHasChanged run first, so the
-            // SolveliaEditor exists and _editor is assigned before SyncModelToEditor; without it
-            // _editor.Editor is still null and the raw body never reaches the editor.
-            await Task.Yield(); // Let the component re-render so editor is created
-            await SyncModelToEditor();
-        }
     }
 
     private async Task HandlePanelViewChanged(RequestPanelViewType newView)
@@ -87,15 +77,6 @@ public partial class RequestPanel
         // see the old tab.
         _currentPanelView = newView;
         StateHasChanged();
-
-        // If switching to Body tab with raw type, sync model to editor after re-render
-        if (newView == RequestPanelViewType.Body && CurrentBodyType == RequestBodyType.Raw)
-        {
-            // Same reason as for the body type switch: the editor only exists after the Body tab
-            // re-renders.
-            await Task.Yield(); // Let the component re-render so editor is created
-            await SyncModelToEditor();
-        }
     }
 
     private void LoadRequestHeaders()
@@ -399,6 +380,7 @@ public partial class RequestPanel
         AppState.OnActiveNetworkRequestChanged += HandleActiveNetworkRequestChanged;
         AppState.OnFormatRequest += FormatDocumentAsync;
         AppState.BodyContentProvider = async () => (await GetBodyContentAsync(), null);
+        _previousActiveRequestId = AppState.Active?.Id;
     }
 
     public void Dispose()

@@ -84,28 +84,21 @@ namespace Solvelia.Components.Http
                 LoadResponseHeaders();
             }
 
+            // Showing Response/Raw again creates the editor anew; ShowResponseInEditor fills it.
             StateHasChanged();
+        }
 
-            // If switching to Response view with Raw body, ensure editor shows content
-            if (_panelViewType == ResponsePanelViewType.Response && _currentViewType == ResponseViewType.Raw)
+        /// <summary>Runs once a newly created editor exists: pushes the response in and formats it.</summary>
+        private async Task ShowResponseInEditor()
+        {
+            try
             {
-                if (_editor?.Editor != null)
-                {
-                    // The editor exists only after the Response/Raw markup has rendered. Yielding
-                    // lets that render run before the new content is pushed in.
-                    await Task.Yield();
-                    try
-                    {
-                        // Fresh content is pushed every time, because a recreated editor starts
-                        // empty.
-                        await _editor.Editor.SetValue(_responseText ?? "");
-                        await FormatDocumentAsync();
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.LogWarning(ex, "Failed to update response editor on panel view change");
-                    }
-                }
+                await _editor.Editor.SetValue(_responseText ?? "");
+                await FormatDocumentAsync();
+            }
+            catch (Exception ex)
+            {
+                Logger.LogWarning(ex, "Failed to show the response in the editor");
             }
         }
 
@@ -131,27 +124,8 @@ namespace Solvelia.Components.Http
         private async Task HandleViewTypeChanged(ResponseViewType newViewType)
         {
             _currentViewType = newViewType;
+            // Switching from Text or HTML back to Raw recreates the editor; ShowResponseInEditor fills it.
             StateHasChanged();
-
-            // Update editor content after StateHasChanged to ensure DOM is updated
-            if (_currentViewType == ResponseViewType.Raw)
-            {
-                if (_editor?.Editor != null)
-                {
-                    // The same wait as on a panel switch, since switching from Text or HTML back
-                    // to Raw recreates the editor.
-                    await Task.Yield(); // Allow Blazor to complete rendering
-                    try
-                    {
-                        await _editor.Editor.SetValue(_responseText ?? "");
-                        await FormatDocumentAsync();
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.LogWarning(ex, "Failed to update response editor on view type change");
-                    }
-                }
-            }
         }
 
         /// <summary>

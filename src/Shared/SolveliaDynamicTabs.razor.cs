@@ -179,14 +179,17 @@ namespace Solvelia.Components.Shared
 
 
                     var item = Items.FirstOrDefault(x => ((SolveliaNetworkRequest)(object)x).Id.Equals((Guid)panel.ID));
+                    var activeId = DynamicTabs.ActivePanel?.ID;
 
                     await ItemClosed.InvokeAsync(item);
 
-                    // Yielding lets the parent's removal render so ActivePanel is the tab that
-                    // replaced the closed one.
+                    // Yielding lets the parent's removal render. A background tab's close keeps the
+                    // active tab; closing the active one takes the tab now at its index.
                     await Task.Yield();
 
-                    var replacement = DynamicTabs.ActivePanel;
+                    var replacement = DynamicTabs.Panels.FirstOrDefault(p => Equals(p.ID, activeId)) ?? DynamicTabs.ActivePanel;
+                    if (replacement != null)
+                        DynamicTabs.ActivatePanel(replacement);
 
                     // If no panel remains, replacement is null and no item becomes active before
                     // the empty case below.

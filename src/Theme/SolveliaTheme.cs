@@ -28,6 +28,11 @@ public class SolveliaTheme : MudTheme
             DrawerBackground = "#1b1b20",
         };
         LayoutProperties = new LayoutProperties { DrawerWidthLeft = "26vw" };
-        Typography = new Typography { Default = new DefaultTypography { FontFamily = ["Roboto", "Helvetica", "Arial", "sans-serif"] } };
+        // Buttons and toggles keep the case their labels are written in.
+        Typography = new Typography
+        {
+            Default = new DefaultTypography { FontFamily = ["Roboto", "Helvetica", "Arial", "sans-serif"] },
+            Button = new ButtonTypography { TextTransform = "none" },
+        };
     }
 }

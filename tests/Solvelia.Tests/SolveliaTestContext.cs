@@ -43,9 +43,18 @@ public class SolveliaTestContext : BunitContext
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
-    /// <summary>The app's layout as the router mounts it, with an empty page as its body.</summary>
-    public IRenderedComponent<MainLayout> RenderLayout() =>
-        Render<MainLayout>(p => p.Add(x => x.Body, (RenderFragment)(b => b.AddContent(0, "page"))));
+    /// <summary>The app's layout as the router mounts it, with the page (or an empty one) as its body.</summary>
+    public IRenderedComponent<MainLayout> RenderLayout(Type? page = null) =>
+        Render<MainLayout>(p => p.Add(x => x.Body, (RenderFragment)(b =>
+        {
+            if (page == null)
+                b.AddContent(0, "page");
+            else
+            {
+                b.OpenComponent(1, page);
+                b.CloseComponent();
+            }
+        })));
 
     /// <summary>Opens a side panel as a user does: the layout, then the side item's button.</summary>
     public IRenderedComponent<MainLayout> OpenSideItem(string title)

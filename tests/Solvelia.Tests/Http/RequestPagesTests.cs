@@ -35,10 +35,9 @@ public class RequestPagesTests
     public async Task New_tabs_take_the_default_method_and_can_be_duplicated_and_closed()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderPopovers();
         ctx.Get<ISettingsProvider>().GetSettings<RequestSettings>()!.DefaultHttpMethod = "POST";
         var state = ctx.Get<SolveliaAppState>();
-        var tabs = ctx.Render<HttpRequestTabs>();
+        var tabs = ctx.RenderLayout(typeof(RequestsPage));
         await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 1);
 
         await tabs.Find("button.icon-btn-sm").ClickAsync(new());
@@ -47,17 +46,46 @@ public class RequestPagesTests
 
         var second = state.Active;
         tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab .mud-menu")[1].ContextMenu(new Microsoft.AspNetCore.Components.Web.MouseEventArgs { Button = 2 }));
-        ctx.Popovers.WaitForAssertion(() => ctx.Popovers.FindAll(".mud-menu-item").Single(i => i.TextContent.Contains("Duplicate")).Click());
+        tabs.WaitForAssertion(() => tabs.FindAll(".mud-popover-open .mud-menu-item").Single(i => i.TextContent.Contains("Duplicate")).Click());
         await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 3 && state.Active!.Id != second!.Id);
         Assert.Equal("POST", state.Active.Request.Method!.Method);
 
+        // Closing a background tab keeps the active one.
+        var activePanel = () => tabs.FindComponent<MudDynamicTabs>().Instance.ActivePanel!.ID;
+        tabs.WaitForAssertion(() => Assert.Equal(state.Active.Id, activePanel()));
+        tabs.FindAll(".mud-tab")[1].Click();
+        tabs.WaitForAssertion(() => Assert.Equal(second!.Id, activePanel()));
+        Assert.Same(second, state.Active);
         tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab .mud-tabs-panel-header button")[0].Click());
         await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 2);
+        tabs.WaitForAssertion(() => Assert.Equal(second!.Id, activePanel()));
+        Assert.Same(second, state.Active);
 
         var remaining = state.NetworkRequests.ToList();
         foreach (var _ in remaining)
             tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab .mud-tabs-panel-header button")[0].Click());
         await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 1 && !remaining.Contains(state.Active!));
+    }
+
+    [Fact]
+    public async Task A_typed_body_is_shown_again_once_the_editor_is_recreated_by_a_view_switch()
+    {
+        await using var ctx = new SolveliaTestContext();
+        const string typed = "{\"name\":\"bob\"}";
+        var create = ctx.JSInterop.SetupVoid("blazorMonaco.editor.create", _ => true);
+        ctx.JSInterop.Setup<string>("blazorMonaco.editor.getValue", _ => true).SetResult(typed);
+        var page = ctx.RenderLayout(typeof(RequestsPage));
+        page.WaitForAssertion(() => page.FindComponent<RequestPanel>());
+        var views = page.FindComponent<PanelViewDropdown<RequestPanelViewType>>();
+        int Shown() => ctx.JSInterop.Invocations.Count(i => i.Identifier == "blazorMonaco.editor.setValue" && i.Arguments.Contains(typed));
+
+        await views.InvokeAsync(() => views.Instance.ValueChanged.InvokeAsync(RequestPanelViewType.Headers));
+        await views.InvokeAsync(() => views.Instance.ValueChanged.InvokeAsync(RequestPanelViewType.Body));
+        var before = Shown();
+        create.SetVoidResult();
+
+        page.WaitForAssertion(() => Assert.True(Shown() > before));
+        Assert.Equal(typed, ctx.Get<SolveliaAppState>().Active!.Request.RawBody);
     }
 
     [Fact]

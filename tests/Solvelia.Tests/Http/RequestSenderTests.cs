@@ -52,13 +52,15 @@ public class RequestSenderTests
         Assert.True(result.ResponseSize!.Body > 0 && result.RequestSize!.Body == 19);
         Assert.NotNull(result.Timeline!.DnsLookup);
         Assert.NotNull(result.Timeline.TcpConnection);
-        Assert.NotNull(result.Timeline.WaitingForResponse);
+        Assert.NotNull(result.Timeline.RequestSent);
+        var phases = result.Timeline.DnsLookup + result.Timeline.TcpConnection + result.Timeline.RequestSent + result.Timeline.WaitingForResponse + result.Timeline.ContentDownload;
+        Assert.True(phases <= result.Timeline.TotalDuration);
         Assert.StartsWith("127.0.0.1:", result.NetworkInfo!.RemoteAddress);
 
         var record = Assert.Single(ctx.Get<IHistoryService>().GetHistory()!);
         Assert.Equal(HttpStatusCode.Created, record.StatusCode);
         Assert.Equal("{{base}}/items/1?status=201", record.Request!.RequestUri);
-        Assert.Equal(1, ctx.Get<Solvelia.Components.SessionStats.SessionStatsState>().TotalRequests);
+        Assert.Equal(("127.0.0.1", 1), ctx.Get<Solvelia.Components.SessionStats.SessionStatsState>().GetTopDomain());
     }
 
     [Fact]
