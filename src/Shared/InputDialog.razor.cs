@@ -37,6 +37,8 @@ public class InputDialog : ComponentBase
 			// state follows the text.
 			content.AddComponentParameter(6, "ValueChanged",
 				EventCallback.Factory.Create<string>(this, newValue => Value = newValue));
+			// Reports as it is typed, so one click on OK is enough.
+			content.AddComponentParameter(6, "Immediate", true);
 			content.CloseComponent();
 		}));
 		builder.AddAttribute(7, "DialogActions", (RenderFragment)(actions =>

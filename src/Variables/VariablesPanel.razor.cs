@@ -284,6 +284,8 @@ public class VariablesPanel : ComponentBase, IDisposable
                 columns.AddComponentParameter(22, "Title", "Type");
                 columns.AddComponentParameter(23, "Sortable", false);
                 columns.AddComponentParameter(24, "Filterable", false);
+                // Not editable, so cell edit mode keeps showing the type chip.
+                columns.AddComponentParameter(25, "Editable", false);
                 columns.AddComponentParameter(25, "CellTemplate", (RenderFragment<CellContext<Variable>>)(context => RenderValueTypeChip(context.Item)));
                 columns.CloseComponent();
 

@@ -56,6 +56,15 @@ public class SolveliaTestContext : BunitContext
             }
         })));
 
+    /// <summary>Opens the app bar menu and its sub-menus along the path, then clicks the last item.</summary>
+    public static void ClickMenu(IRenderedComponent<MainLayout> layout, params string[] path)
+    {
+        layout.WaitForAssertion(() => layout.FindAll(".mud-appbar .mud-menu-activator").Single(a => a.TextContent.Trim() == path[0]).Click());
+        foreach (var label in path[1..^1])
+            layout.WaitForAssertion(() => layout.FindAll(".mud-popover-open .mud-menu-sub-menu-activator").Last(a => a.TextContent.Trim() == label).Click());
+        layout.WaitForAssertion(() => layout.FindAll(".mud-popover-open .mud-menu-item").Last(i => i.TextContent.Trim() == path[^1]).Click());
+    }
+
     /// <summary>Opens a side panel as a user does: the layout, then the side item's button.</summary>
     public IRenderedComponent<MainLayout> OpenSideItem(string title)
     {

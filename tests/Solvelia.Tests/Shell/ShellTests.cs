@@ -16,14 +16,7 @@ public class ShellTests
 {
     private static IRenderedComponent<MainLayout> RenderLayout(SolveliaTestContext ctx) => ctx.RenderLayout();
 
-    /// <summary>Opens the app bar menu and its sub-menus along the path, then clicks the last item.</summary>
-    private static void ClickMenu(IRenderedComponent<MainLayout> layout, params string[] path)
-    {
-        layout.WaitForAssertion(() => layout.FindAll(".mud-appbar .mud-menu-activator").Single(a => a.TextContent.Trim() == path[0]).Click());
-        foreach (var label in path[1..^1])
-            layout.WaitForAssertion(() => layout.FindAll(".mud-popover-open .mud-menu-sub-menu-activator").Last(a => a.TextContent.Trim() == label).Click());
-        layout.WaitForAssertion(() => layout.FindAll(".mud-popover-open .mud-menu-item").Last(i => i.TextContent.Trim() == path[^1]).Click());
-    }
+    private static void ClickMenu(IRenderedComponent<MainLayout> layout, params string[] path) => SolveliaTestContext.ClickMenu(layout, path);
 
     private static void TypeInDialog(IRenderedComponent<MainLayout> layout, string text, string button)
     {

@@ -49,22 +49,42 @@ public class VariablesTests
     }
 
     [Fact]
-    public async Task The_preview_shows_resolved_values_and_hides_secrets_until_asked()
+    public async Task The_preview_from_the_panel_shows_resolved_values_and_hides_secrets_until_asked()
     {
         await using var ctx = new SolveliaTestContext();
-        var dialogs = ctx.RenderDialogs();
         var state = ctx.Get<VariableState>();
         state.CreateVariable(Variable.Create("id", "$guid", false, VariableGroups.SystemGroup));
         state.CreateVariable(Variable.Create("token", "s3cret", true, VariableGroups.SystemGroup));
+        state.CreateVariable(Variable.Create("host", "dev.example", false, "dev"));
+        state.CreateVariable(Variable.Create("other", "prod.example", false, "prod"));
+        ctx.Get<SolveliaAppState>().ActiveEnvironment = "dev";
+        var layout = ctx.OpenSideItem("Variables");
 
-        await dialogs.InvokeAsync(() => ctx.Get<IDialogService>().ShowAsync<VariablePreviewDialog>("Preview",
-            new DialogParameters { { "Variables", state.Variables.ToList() } }));
+        layout.WaitForAssertion(() => layout.FindComponents<Solvelia.Components.Shared.SolveliaIconButton>()
+            .Single(b => b.Instance.Tooltip == "Preview resolved variables").Find("button").Click());
 
-        dialogs.WaitForAssertion(() => Assert.Contains("{{token}}", dialogs.Markup));
-        Assert.DoesNotContain("s3cret", dialogs.Markup);
-        Assert.Matches("[0-9a-f]{8}-[0-9a-f]{4}-", dialogs.Markup);
-        dialogs.Find(".mud-dialog input[type=checkbox]").Change(true);
-        Assert.Contains("s3cret", dialogs.Markup);
+        layout.WaitForAssertion(() => Assert.Contains("{{token}}", layout.Find(".mud-dialog").InnerHtml));
+        var dialog = layout.Find(".mud-dialog");
+        Assert.DoesNotContain("s3cret", dialog.InnerHtml);
+        Assert.Matches("[0-9a-f]{8}-[0-9a-f]{4}-", dialog.InnerHtml);
+        Assert.Contains("dev.example", dialog.InnerHtml);
+        Assert.Contains("OK", dialog.QuerySelectorAll(".mud-chip").Select(c => c.TextContent.Trim()));
+        Assert.DoesNotContain("prod.example", dialog.InnerHtml);
+        layout.Find(".mud-dialog input[type=checkbox]").Change(true);
+        Assert.Contains("s3cret", layout.Find(".mud-dialog").InnerHtml);
+    }
+
+    [Fact]
+    public async Task Add_environment_from_the_tools_menu_takes_one_click_on_ok()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var layout = ctx.RenderLayout();
+
+        SolveliaTestContext.ClickMenu(layout, "Tools", "Variables", "Add Environment");
+        layout.WaitForAssertion(() => layout.Find(".mud-dialog input").Input("staging"));
+        layout.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Trim() == "OK").Click();
+
+        layout.WaitForAssertion(() => Assert.Contains(ctx.Get<VariableState>().Variables, v => v.Group == "staging"));
     }
 
     [Fact]
