@@ -17,6 +17,18 @@ public enum SizeDisplay
     Kilobytes
 }
 
+/// <summary>The methods the request's method dropdown offers.</summary>
+public enum RequestMethod
+{
+    GET,
+    POST,
+    PUT,
+    DELETE,
+    PATCH,
+    OPTIONS,
+    HEAD
+}
+
 /// <summary>How responses are shown, and the method of a new request.</summary>
 public class RequestSettings : SettingsBase
 {
@@ -32,5 +44,5 @@ public class RequestSettings : SettingsBase
     public SizeDisplay SizeDisplay { get; set; } = SizeDisplay.Auto;
 
     [Setting(Label = "Default HTTP Method", Description = "Method of a new request tab")]
-    public string? DefaultHttpMethod { get; set; } = "GET";
+    public RequestMethod DefaultHttpMethod { get; set; } = RequestMethod.GET;
 }

@@ -13,7 +13,7 @@ public class SettingsState(ISettingsProvider provider)
 
     public SizeDisplay SizeDisplay => Requests.SizeDisplay;
 
-    public string? DefaultHttpMethod => Requests.DefaultHttpMethod;
+    public string? DefaultHttpMethod => Requests.DefaultHttpMethod.ToString();
 
     private EnvironmentSettings Environment => provider.GetSettings<EnvironmentSettings>()!;
 

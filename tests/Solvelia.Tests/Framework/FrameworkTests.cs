@@ -67,4 +67,39 @@ public class FrameworkTests
         await next.LoadStateAsync();
         Assert.False(reloaded.IsEnabled);
     }
+
+    [Fact]
+    public async Task With_no_plugins_the_plugin_menu_imports_one_that_can_be_disabled_and_enabled_again()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var dll = Path.Combine(ctx.DataDirectory, "import", "Solvelia.Tests.Plugin.dll");
+        Directory.CreateDirectory(Path.GetDirectoryName(dll)!);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "Solvelia.Tests.Plugin.dll"), dll);
+        var layout = ctx.RenderLayout();
+        bool SideItemShown() => layout.FindAll(".app-context-panel button[aria-label=Sample]").Count == 1;
+
+        SolveliaTestContext.ClickMenu(layout, "Tools", "Plugins", "Import Plugin...");
+        layout.WaitForAssertion(() => layout.Find(".mud-dialog textarea, .mud-dialog input").Input(dll));
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Open").Click());
+        layout.WaitForAssertion(() => Assert.True(SideItemShown()));
+
+        SolveliaTestContext.ClickMenu(layout, "Tools", "Plugins", "Sample Plugin", "Disable");
+        layout.WaitForAssertion(() => Assert.False(SideItemShown()));
+        SolveliaTestContext.ClickMenu(layout, "Tools", "Plugins", "Sample Plugin", "Enable");
+        layout.WaitForAssertion(() => Assert.True(SideItemShown()));
+    }
+
+    [Fact]
+    public async Task A_malformed_update_feed_means_no_update_and_the_app_still_starts()
+    {
+        var feed = Path.Combine(Path.GetTempPath(), $"solvelia-feed-{Guid.NewGuid()}.json");
+        File.WriteAllText(feed, """{"version": 99}""");
+        await using var ctx = new SolveliaTestContext(new() { ["Updates:FeedUrl"] = feed });
+
+        var layout = ctx.RenderLayout();
+
+        await SolveliaTestContext.WaitUntil(() => ctx.JSInterop.Invocations.Any(i => i.Identifier == "solveliaSplash.hide"));
+        Assert.Null(ctx.Get<Mythetech.Framework.Desktop.Updates.FeedUpdateService>().AvailableUpdate);
+        File.Delete(feed);
+    }
 }

@@ -35,7 +35,7 @@ public class RequestPagesTests
     public async Task New_tabs_take_the_default_method_and_can_be_duplicated_and_closed()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.Get<ISettingsProvider>().GetSettings<RequestSettings>()!.DefaultHttpMethod = "POST";
+        ctx.Get<ISettingsProvider>().GetSettings<RequestSettings>()!.DefaultHttpMethod = RequestMethod.POST;
         var state = ctx.Get<SolveliaAppState>();
         var tabs = ctx.RenderLayout(typeof(RequestsPage));
         await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 1);

@@ -47,6 +47,25 @@ public class SettingsTests
     }
 
     [Fact]
+    public async Task The_default_method_is_chosen_among_the_dropdown_methods_and_taken_by_a_new_tab()
+    {
+        await using var ctx = new SolveliaTestContext();
+        var layout = ctx.RenderLayout(typeof(Solvelia.Components.Http.RequestsPage));
+        layout.FindAll(".app-context-panel .mud-icon-button")[^2].Click();
+
+        layout.WaitForAssertion(() => layout.FindComponent<Mythetech.Framework.Components.Settings.SettingsPanel>());
+        var select = layout.FindComponent<Mythetech.Framework.Components.Settings.SettingsPanel>().FindComponents<MudSelect<string>>().Single(s => s.FindComponents<MudSelectItem<string>>().Any(i => i.Instance.Value == "PATCH"));
+        Assert.Equal(["GET", "POST", "PUT", "DELETE", "PATCH", "OPTIONS", "HEAD"], select.FindComponents<MudSelectItem<string>>().Select(i => i.Instance.Value));
+        await select.InvokeAsync(() => select.Instance.SelectOption("PATCH"));
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Done")).Click());
+
+        layout.WaitForAssertion(() => layout.Find("button.icon-btn-sm").Click());
+        var state = ctx.Get<Solvelia.Components.SolveliaAppState>();
+        await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 2);
+        Assert.Equal("PATCH", state.Active!.Request.Method!.Method);
+    }
+
+    [Fact]
     public async Task The_default_environment_editor_lists_environments_and_saves_the_choice()
     {
         await using var ctx = new SolveliaTestContext();

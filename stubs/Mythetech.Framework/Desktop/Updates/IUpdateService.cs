@@ -43,7 +43,7 @@ public class FeedUpdateService(IConfiguration configuration, IMessageBus bus) : 
             AvailableUpdate = new UpdateInfo(version!, Text(root, "notes"), Text(root, "download"));
             await bus.PublishAsync(new UpdateAvailable(AvailableUpdate));
         }
-        catch (Exception e) when (e is HttpRequestException or IOException or JsonException or KeyNotFoundException or TaskCanceledException)
+        catch (Exception e) when (e is HttpRequestException or IOException or JsonException or KeyNotFoundException or InvalidOperationException or TaskCanceledException)
         {
             // An unreachable or unreadable feed means no update.
         }

@@ -19,7 +19,8 @@ public class PluginState(AppDataFolder folder, PluginLoader loader)
 
     public bool PluginsLoaded { get; private set; }
 
-    public bool PluginsActive => EnabledPlugins.Any();
+    /// <summary>The plugin system is running (the plugins folder has been read), with or without plugins enabled.</summary>
+    public bool PluginsActive => PluginsLoaded;
 
     private string PluginsFolder => Path.GetDirectoryName(folder.File("plugins", "state.json"))!;
 
