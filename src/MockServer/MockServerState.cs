@@ -15,8 +15,9 @@ namespace Solvelia.Components.MockServer;
 
 /// <summary>
 /// The mock server configurations (kept in mock-servers.json in the app-data folder; reads hand
-/// out copies) and the one server that runs at a time, on 127.0.0.1 at the configuration's port.
-/// The server reads the saved endpoints on every request, so saved edits take effect at once.
+/// out the state's own objects, so every page shows the current configuration and edits it in
+/// place) and the one server that runs at a time, on 127.0.0.1 at the configuration's port.
+/// The server reads the endpoints on every request, so edits take effect at once.
 /// </summary>
 public class MockServerState(AppDataFolder folder, IVariableSubstitutionService substitution, SolveliaAppState appState, IMessageBus bus)
 {
@@ -31,7 +32,7 @@ public class MockServerState(AppDataFolder folder, IVariableSubstitutionService 
         get
         {
             lock (_lock)
-                return Stored.Select(Copy).ToList();
+                return Stored.ToList();
         }
     }
 
@@ -54,14 +55,14 @@ public class MockServerState(AppDataFolder folder, IVariableSubstitutionService 
     public MockServerConfiguration? GetConfiguration(Guid id)
     {
         lock (_lock)
-            return Stored.Where(c => c.Id == id).Select(Copy).FirstOrDefault();
+            return Stored.FirstOrDefault(c => c.Id == id);
     }
 
     public MockServerConfiguration CreateConfiguration(string name)
     {
         var configuration = new MockServerConfiguration { Name = name };
         SaveConfiguration(configuration);
-        return Copy(configuration);
+        return configuration;
     }
 
     /// <summary>Adds the configuration or replaces the saved one with its Id.</summary>
@@ -71,9 +72,9 @@ public class MockServerState(AppDataFolder folder, IVariableSubstitutionService 
         {
             var index = Stored.FindIndex(c => c.Id == configuration.Id);
             if (index < 0)
-                Stored.Add(Copy(configuration));
+                Stored.Add(configuration);
             else
-                Stored[index] = Copy(configuration);
+                Stored[index] = configuration;
             JsonFile.Write(Path, Stored);
         }
         StateChanged?.Invoke();
@@ -178,7 +179,4 @@ public class MockServerState(AppDataFolder folder, IVariableSubstitutionService 
         Status = status;
         StateChanged?.Invoke();
     }
-
-    private static MockServerConfiguration Copy(MockServerConfiguration configuration) =>
-        System.Text.Json.JsonSerializer.Deserialize<MockServerConfiguration>(System.Text.Json.JsonSerializer.Serialize(configuration, JsonFile.Options), JsonFile.Options)!;
 }

@@ -6,6 +6,8 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using Solvelia.Components;
+using Solvelia.Components.Collections;
+using Solvelia.Components.Shared;
 using Solvelia.Components.MockServer;
 using Solvelia.Components.MockServer.Models;
 using Solvelia.Components.Variables;
@@ -131,13 +133,35 @@ public class MockServerTests
         page.FindAll(".endpoint-item button")[0].Click();
         Assert.Single(page.FindAll(".endpoint-item"));
         Assert.Single(page.FindAll(".endpoint-item-selected"));
-        Assert.Empty(state.GetConfiguration(first.Id)!.Endpoints);
+        Assert.DoesNotContain("/api/new-endpoint", File.ReadAllText(Path.Combine(ctx.DataDirectory, "mock-servers.json")));
 
         page.FindAll(".mock-server-toolbar button").Last().Click();
         Assert.Equal("/api/new-endpoint", Assert.Single(state.GetConfiguration(first.Id)!.Endpoints).RoutePattern);
 
         page.Render(p => p.Add(x => x.Id, second.Id));
         Assert.Equal("Second", page.Find(".mock-server-toolbar input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public async Task The_open_page_follows_endpoints_made_from_a_collection_and_its_save_keeps_them_all()
+    {
+        await using var ctx = new SolveliaTestContext();
+        ctx.Get<ICollectionsService>().CreateCollection("Api", new[] { "/a", "/b", "/c" }.Select(p => new Solvelia.Components.Http.Models.HttpRequest { RequestUri = "http://h" + p }).ToArray());
+        IRenderedComponent<IComponent> app = ctx.Render<Solvelia.App.Components.Routes>();
+        app.WaitForAssertion(() => app.Find(".app-context-panel button[aria-label=Collections]").Click());
+        app.WaitForAssertion(() => app.Find(".collection-card-clickable").Click());
+        void CreateMockEndpoint(int row) => app.WaitForAssertion(() => app.FindComponents<SolveliaIconButton>()
+            .Where(b => b.Instance.Tooltip == "Create mock endpoint").ElementAt(row).Find("button").Click());
+
+        CreateMockEndpoint(0);
+        app.WaitForAssertion(() => Assert.Single(app.FindAll(".endpoint-item")));
+        CreateMockEndpoint(1);
+        CreateMockEndpoint(2);
+        app.WaitForAssertion(() => Assert.Equal(3, app.FindAll(".endpoint-item").Count));
+
+        app.FindAll(".mock-server-toolbar button").Last().Click();
+        var saved = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(ctx.DataDirectory, "mock-servers.json")));
+        Assert.Equal(3, saved.RootElement[0].GetProperty("Endpoints").GetArrayLength());
     }
 
     [Fact]
