@@ -1,7 +1,6 @@
 using Mythetech.Framework.Infrastructure;
 using Mythetech.Framework.Infrastructure.Settings;
 using Solvelia.Components.Infrastructure;
-using Solvelia.Components.Theme;
 
 namespace Solvelia.Components.History;
 
@@ -16,17 +15,6 @@ public interface IHistoryService
     IEnumerable<HistoryRecord>? GetHistory();
 
     void DeleteAllHistoryRecords();
-}
-
-public class HistorySettings : SettingsBase
-{
-    public override string SettingsId => "History";
-    public override string DisplayName => "History";
-    public override string Icon => SolveliaIcons.History;
-    public override int Order => 30;
-
-    [Setting(Label = "Save HTTP Content", Description = "Keep the request and the response of each history entry (needed for HAR export)")]
-    public bool SaveHttpContent { get; set; }
 }
 
 /// <summary>The history, kept in history.json in the app-data folder.</summary>

@@ -1,15 +1,13 @@
 using Mythetech.Framework.Desktop.Updates;
 using Mythetech.Framework.Infrastructure;
-using Solvelia.Components.MockServer;
 
 namespace Solvelia.Components.Infrastructure;
 
 /// <summary>
-/// Prepares the app-data folder and loads the mock servers before the app first reads them (the
-/// variables load when created; collections and history are read from disk on each use), then
-/// checks the release feed.
+/// Prepares the app-data folder (the stores read their files on first use), then checks the
+/// release feed.
 /// </summary>
-public class AppInitializer(AppDataFolder folder, MockServerState mockServers, FeedUpdateService updates) : IAppAsyncInitializer
+public class AppInitializer(AppDataFolder folder, FeedUpdateService updates) : IAppAsyncInitializer
 {
     private Task? _initialized;
 
@@ -18,7 +16,6 @@ public class AppInitializer(AppDataFolder folder, MockServerState mockServers, F
     private async Task InitializeOnceAsync()
     {
         Directory.CreateDirectory(Path.Combine(folder.Path, "exports"));
-        _ = mockServers.Configurations;
         await updates.CheckForUpdatesAsync();
     }
 }

@@ -22,6 +22,9 @@ public partial class SettingsDialog : ComponentBase
     
     [Inject]
     private SettingsState Settings { get; set; } = null!;
+
+    [Inject]
+    private KeyboardShortcutsService KeyboardShortcutsService { get; set; } = null!;
     
     private string _activeSection = "";
     private SettingsPanel _settingsPanel = null!;

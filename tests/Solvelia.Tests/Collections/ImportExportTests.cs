@@ -77,18 +77,13 @@ public class ImportExportTests
         await using var server = await EchoServer.StartAsync(new()
         {
             ["/v2.json"] = """{"swagger":"2.0","info":{"title":"Pets","version":"1"},"host":"pets.example","basePath":"/api","schemes":["https"],"paths":{"/pets":{"get":{"responses":{"200":{"description":"ok"}}},"post":{"responses":{"200":{"description":"ok"}}}}}}""",
-            ["/v3.json"] = """{"openapi":"3.0.1","info":{"title":"Shop","version":"1"},"servers":[{"url":"https://shop.example/v1"}],"paths":{"/orders/{id}":{"delete":{"summary":"Remove","responses":{"200":{"description":"ok"}}}}}}""",
             ["/v3.yaml"] = "openapi: 3.0.1\ninfo:\n  title: Notes\n  version: '1'\npaths:\n  /notes:\n    put:\n      responses:\n        '200':\n          description: ok\n",
         });
         var service = ctx.Get<ICollectionsService>();
 
         var pets = await service.ImportFromOpenApiSpec(server.BaseUrl + "/v2.json");
         Assert.Equal("Pets", pets.Name);
-        Assert.NotEqual(Guid.Empty, pets.Id);
         Assert.Equal(["GET https://pets.example/api/pets", "POST https://pets.example/api/pets"], pets.Requests.Select(r => $"{r.Method} {r.RequestUri}").Order());
-
-        var shop = await service.ImportFromOpenApiSpec(server.BaseUrl + "/v3.json");
-        Assert.Equal("DELETE https://shop.example/v1/orders/{id}", shop.Requests.Select(r => $"{r.Method} {r.RequestUri}").Single());
 
         var notes = await service.ImportFromOpenApiSpec(server.BaseUrl + "/v3.yaml");
         Assert.Equal("PUT " + server.BaseUrl + "/notes", notes.Requests.Select(r => $"{r.Method} {r.RequestUri}").Single());

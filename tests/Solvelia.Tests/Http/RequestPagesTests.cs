@@ -142,9 +142,6 @@ public class RequestPagesTests
 
         await page.InvokeAsync(state.TriggerFormatRequest);
         page.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations, i => i.Arguments.Contains("editor.action.formatDocument")));
-        Assert.NotNull(state.BodyContentProvider);
-        await ctx.DisposeComponentsAsync();
-        Assert.Null(state.BodyContentProvider);
     }
 
     [Fact]

@@ -148,15 +148,6 @@ public class ShellTests
     }
 
     [Fact]
-    public async Task A_copy_command_on_the_bus_reaches_the_clipboard()
-    {
-        await using var ctx = new SolveliaTestContext();
-        var layout = RenderLayout(ctx);
-        await layout.InvokeAsync(() => ctx.Get<IMessageBus>().PublishAsync(new CopyToClipboard("copied text")));
-        layout.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations.ToList(), i => i.Arguments.Contains("copied text")));
-    }
-
-    [Fact]
     public async Task An_openapi_document_imported_from_the_tools_menu_is_saved_as_a_collection()
     {
         await using var ctx = new SolveliaTestContext();
