@@ -2,15 +2,14 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using MudBlazor;
 using Solvelia.App;
 using Solvelia.Components;
 
 namespace Solvelia.Tests;
 
 /// <summary>
-/// A bunit context with the services registered as the app registers them, the app-data folder in
-/// a temporary directory, and MudBlazor's popover and dialog providers mounted.
+/// A bunit context with the services registered as the app registers them and the app-data folder
+/// in a temporary directory; tests start where the user does, in the app's layout.
 /// </summary>
 public class SolveliaTestContext : BunitContext
 {
@@ -27,18 +26,6 @@ public class SolveliaTestContext : BunitContext
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(values).Build();
         Services.AddSingleton<IConfiguration>(configuration);
         Services.AddSolvelia(configuration);
-    }
-
-    /// <summary>Where open menus and selects render, once RenderPopovers has run.</summary>
-    public IRenderedComponent<MudPopoverProvider> Popovers { get; private set; }
-
-    public IRenderedComponent<MudPopoverProvider> RenderPopovers() => Popovers = Render<MudPopoverProvider>();
-
-    /// <summary>The dialog provider (with popovers), where dialogs opened by a component render.</summary>
-    public IRenderedComponent<MudDialogProvider> RenderDialogs()
-    {
-        RenderPopovers();
-        return Render<MudDialogProvider>();
     }
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();

@@ -132,18 +132,18 @@ public class ImportExportTests
     }
 
     [Fact]
-    public async Task The_curl_import_dialog_previews_and_returns_the_request()
+    public async Task A_curl_command_imported_from_the_tools_menu_is_previewed_and_opens_in_a_new_tab()
     {
         await using var ctx = new SolveliaTestContext();
-        var dialogs = ctx.RenderDialogs();
-        IDialogReference dialog = null;
-        await dialogs.InvokeAsync(async () => dialog = await ctx.Get<IDialogService>().ShowAsync<CurlImportDialog>("cURL"));
+        var dialogs = ctx.RenderLayout();
 
-        dialogs.Find(".mud-dialog textarea").Change("curl -X DELETE http://h/items/1");
+        SolveliaTestContext.ClickMenu(dialogs, "Tools", "cURL", "Import request from cURL");
+        dialogs.WaitForAssertion(() => dialogs.Find(".mud-dialog textarea").Change("curl -X DELETE http://h/items/1"));
         dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Preview")).Click());
         dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Import")).Click());
 
-        var request = Assert.IsType<HttpRequest>((await dialog.Result).Data);
-        Assert.Equal("DELETE http://h/items/1", $"{request.Method} {request.RequestUri}");
+        var state = ctx.Get<Solvelia.Components.SolveliaAppState>();
+        await SolveliaTestContext.WaitUntil(() => state.Active?.Request.RequestUri == "http://h/items/1");
+        Assert.Equal("DELETE", state.Active!.Request.Method!.Method);
     }
 }

@@ -18,9 +18,8 @@ public class RequestPagesTests
     {
         await using var ctx = new SolveliaTestContext();
         await using var server = await EchoServer.StartAsync();
-        ctx.RenderDialogs();
         ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
-        var page = ctx.Render<RequestsPage>();
+        var page = ctx.RenderLayout(typeof(RequestsPage));
 
         page.Find("input.tokenized-input").Input(server.BaseUrl + "/hello?status=202");
         page.FindAll("button.send-request-button").Single().Click();
@@ -53,7 +52,7 @@ public class RequestPagesTests
         // Closing a background tab keeps the active one.
         var activePanel = () => tabs.FindComponent<MudDynamicTabs>().Instance.ActivePanel!.ID;
         tabs.WaitForAssertion(() => Assert.Equal(state.Active.Id, activePanel()));
-        tabs.FindAll(".mud-tab")[1].Click();
+        tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab")[1].Click());
         tabs.WaitForAssertion(() => Assert.Equal(second!.Id, activePanel()));
         Assert.Same(second, state.Active);
         tabs.WaitForAssertion(() => tabs.FindAll(".mud-tab .mud-tabs-panel-header button")[0].Click());
@@ -92,7 +91,6 @@ public class RequestPagesTests
     public async Task The_history_lists_newest_first_and_loads_a_record_into_the_active_tab()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderPopovers();
         var history = ctx.Get<IHistoryService>();
         history.AddRecord(new HistoryRecord { RequestUri = "http://old.example/", Timestamp = DateTimeOffset.UtcNow.AddHours(-1) });
         history.AddRecord(new HistoryRecord { RequestUri = "http://new.example/", HttpMethod = System.Net.Http.HttpMethod.Delete });
@@ -100,9 +98,9 @@ public class RequestPagesTests
         var tab = new SolveliaNetworkRequest();
         state.AddNetworkRequest(tab);
         state.SetActive(tab.Id);
-        var panel = ctx.Render<HistoryPanel>();
+        var panel = ctx.OpenSideItem("History");
 
-        var rows = panel.FindAll(".mud-list-item");
+        var rows = panel.FindAll(".mud-drawer .mud-list-item");
         Assert.Contains("new.example", rows[0].TextContent);
         Assert.Contains("old.example", rows[1].TextContent);
         rows[0].Click();
@@ -114,9 +112,8 @@ public class RequestPagesTests
     public async Task The_session_stats_panel_shows_recorded_requests_and_resets()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderPopovers();
         var stats = ctx.Get<SessionStatsState>();
-        var panel = ctx.Render<SessionStatsPanel>();
+        var panel = ctx.OpenSideItem("Session Stats");
         await panel.InvokeAsync(() =>
         {
             stats.RecordRequest("http://a.example/1", 200, 120);
@@ -132,25 +129,23 @@ public class RequestPagesTests
     }
 
     [Fact]
-    public async Task Format_request_and_the_body_text_reach_the_request_editor()
+    public async Task Edit_format_request_formats_the_request_editor()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderDialogs();
         ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
-        var page = ctx.Render<RequestsPage>();
-        var state = ctx.Get<SolveliaAppState>();
+        var page = ctx.RenderLayout(typeof(RequestsPage));
 
-        await page.InvokeAsync(state.TriggerFormatRequest);
-        page.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations, i => i.Arguments.Contains("editor.action.formatDocument")));
+        SolveliaTestContext.ClickMenu(page, "Edit", "Format Request");
+        page.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations, i => i.Arguments.Contains("messaging-editor") && i.Arguments.Contains("editor.action.formatDocument")));
     }
 
     [Fact]
     public async Task Headers_and_query_parameters_edited_on_the_page_reach_the_request()
     {
         await using var ctx = new SolveliaTestContext();
-        var dialogs = ctx.RenderDialogs();
         ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
-        var page = ctx.Render<RequestsPage>();
+        var page = ctx.RenderLayout(typeof(RequestsPage));
+        var dialogs = page;
         var request = ctx.Get<SolveliaAppState>().Active!.Request;
         var views = page.FindComponent<PanelViewDropdown<RequestPanelViewType>>();
 
@@ -172,11 +167,11 @@ public class RequestPagesTests
     public async Task The_preview_shows_the_resolved_request_with_secrets_masked()
     {
         await using var ctx = new SolveliaTestContext();
-        var dialogs = ctx.RenderDialogs();
         ctx.Get<Solvelia.Components.Variables.VariableState>().CreateVariable(Solvelia.Components.Variables.Variable.Create("host", "api.example", false, "Global"));
         ctx.Get<Solvelia.Components.Variables.VariableState>().CreateVariable(Solvelia.Components.Variables.Variable.Create("token", "t0p", true, "Global"));
         ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
-        var page = ctx.Render<RequestsPage>();
+        var page = ctx.RenderLayout(typeof(RequestsPage));
+        var dialogs = page;
         var request = ctx.Get<SolveliaAppState>().Active!.Request;
         request.RequestUri = "https://{{host}}/v1";
         request.Headers = [new("X-Token", "{{token}}")];

@@ -25,6 +25,14 @@ public class MockServerTests
         Response = new MockResponse { StatusCode = 201, Body = body, DelayMs = delay, Headers = new() { ["Content-Type"] = "application/json", ["X-Mock"] = "1" } },
     };
 
+    /// <summary>The app as the router mounts it, at the address.</summary>
+    private static IRenderedComponent<IComponent> OpenPage(SolveliaTestContext ctx, string uri)
+    {
+        IRenderedComponent<IComponent> app = ctx.Render<Solvelia.App.Components.Routes>();
+        ctx.Get<NavigationManager>().NavigateTo(uri);
+        return app;
+    }
+
     [Fact]
     public async Task A_running_server_answers_by_method_pattern_and_priority()
     {
@@ -72,20 +80,18 @@ public class MockServerTests
     public async Task A_busy_port_gives_status_error_and_a_notification()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderPopovers();
-        var snackbars = ctx.Render<MudSnackbarProvider>();
-        ctx.Render<Solvelia.Components.Shared.Notifications.GlobalCommandSnackbarProvider>();
         using var busy = new TcpListener(IPAddress.Loopback, 0);
         busy.Start();
         var state = ctx.Get<MockServerState>();
         var config = state.CreateConfiguration("Busy");
         config.Port = ((IPEndPoint)busy.LocalEndpoint).Port;
         state.SaveConfiguration(config);
+        var snackbars = ctx.OpenSideItem("Mock Server");
 
-        await snackbars.InvokeAsync(() => state.StartServerAsync(config.Id));
+        snackbars.WaitForAssertion(() => snackbars.FindAll(".mud-drawer button").Single(b => b.TextContent.Contains("Start")).Click());
 
+        await SolveliaTestContext.WaitUntil(() => state.Status == MockServerStatus.Error);
         Assert.False(state.IsRunning);
-        Assert.Equal(MockServerStatus.Error, state.Status);
         snackbars.WaitForAssertion(() => Assert.Contains($"port {config.Port}", snackbars.Markup));
     }
 
@@ -93,26 +99,27 @@ public class MockServerTests
     public async Task The_index_page_creates_duplicates_and_deletes_configurations()
     {
         await using var ctx = new SolveliaTestContext();
-        var dialogs = ctx.RenderDialogs();
         var state = ctx.Get<MockServerState>();
         var original = state.CreateConfiguration("Original");
         original.Endpoints.Add(Endpoint("GET", "/a", "a"));
         state.SaveConfiguration(original);
-        var page = ctx.Render<MockServerIndex>();
+        var page = OpenPage(ctx, "/mock-server");
+        var dialogs = page;
 
-        page.FindAll("button").First(b => b.TextContent.Contains("New Configuration")).Click();
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("New Configuration")).Click());
         Assert.Equal(2, state.Configurations.Count);
         Assert.EndsWith($"/mock-server/{state.Configurations[1].Id}", ctx.Services.GetService(typeof(NavigationManager)) is NavigationManager nav ? nav.Uri : "");
 
-        page.WaitForAssertion(() => page.FindAll(".mud-menu button")[0].Click());
-        ctx.Popovers.WaitForAssertion(() => ctx.Popovers.FindAll(".mud-menu-item").First(i => i.TextContent.Contains("Duplicate")).Click());
+        ctx.Get<NavigationManager>().NavigateTo("/mock-server");
+        page.WaitForAssertion(() => page.FindComponent<MockServerIndex>().FindAll(".mud-menu button")[0].Click());
+        page.WaitForAssertion(() => page.FindAll(".mud-popover-open .mud-menu-item").First(i => i.TextContent.Contains("Duplicate")).Click());
         await SolveliaTestContext.WaitUntil(() => state.Configurations.Any(c => c.Name == "Original (Copy)" && c.Endpoints.Count == 1));
         var copy = state.Configurations.Single(c => c.Name == "Original (Copy)");
         Assert.Equal("/a", Assert.Single(copy.Endpoints).RoutePattern);
         Assert.NotEqual(original.Endpoints[0].Id, copy.Endpoints[0].Id);
 
-        page.WaitForAssertion(() => page.FindAll(".mud-menu button")[0].Click());
-        ctx.Popovers.WaitForAssertion(() => ctx.Popovers.FindAll(".mud-menu-item").First(i => i.TextContent.Contains("Delete")).Click());
+        page.WaitForAssertion(() => page.FindComponent<MockServerIndex>().FindAll(".mud-menu button")[0].Click());
+        page.WaitForAssertion(() => page.FindAll(".mud-popover-open .mud-menu-item").First(i => i.TextContent.Contains("Delete")).Click());
         dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog button").Single(b => b.TextContent.Contains("Delete")).Click());
         await SolveliaTestContext.WaitUntil(() => state.Configurations.All(c => c.Name != "Original"));
     }
@@ -121,13 +128,12 @@ public class MockServerTests
     public async Task The_edit_page_adds_deletes_and_saves_endpoints_and_follows_the_route()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderDialogs();
         var state = ctx.Get<MockServerState>();
         var first = state.CreateConfiguration("First");
         var second = state.CreateConfiguration("Second");
-        var page = ctx.Render<MockServerEdit>(p => p.Add(x => x.Id, first.Id));
+        var page = OpenPage(ctx, $"/mock-server/{first.Id}");
 
-        page.FindAll("button").Single(b => b.TextContent.Contains("Add First Endpoint")).Click();
+        page.WaitForAssertion(() => page.FindAll("button").Single(b => b.TextContent.Contains("Add First Endpoint")).Click());
         page.FindAll(".mock-panel-header button").Single().Click();
         Assert.Equal(2, page.FindAll(".endpoint-item").Count);
         page.FindAll(".endpoint-item button")[0].Click();
@@ -138,8 +144,8 @@ public class MockServerTests
         page.FindAll(".mock-server-toolbar button").Last().Click();
         Assert.Equal("/api/new-endpoint", Assert.Single(state.GetConfiguration(first.Id)!.Endpoints).RoutePattern);
 
-        page.Render(p => p.Add(x => x.Id, second.Id));
-        Assert.Equal("Second", page.Find(".mock-server-toolbar input").GetAttribute("value"));
+        ctx.Get<NavigationManager>().NavigateTo($"/mock-server/{second.Id}");
+        page.WaitForAssertion(() => Assert.Equal("Second", page.Find(".mock-server-toolbar input").GetAttribute("value")));
     }
 
     [Fact]
@@ -168,19 +174,18 @@ public class MockServerTests
     public async Task The_side_panel_starts_and_stops_the_chosen_configuration()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderDialogs();
         var state = ctx.Get<MockServerState>();
         var config = state.CreateConfiguration("Panel");
         config.Port = EchoServer.FreePort();
         state.SaveConfiguration(config);
-        var panel = ctx.Render<MockServerPanel>();
+        var panel = ctx.OpenSideItem("Mock Server");
 
-        panel.WaitForAssertion(() => panel.FindAll("button").Single(b => b.TextContent.Contains("Start")).Click());
+        panel.WaitForAssertion(() => panel.FindAll(".mud-drawer button").Single(b => b.TextContent.Contains("Start")).Click());
         await SolveliaTestContext.WaitUntil(() => state.IsRunning);
         Assert.Equal(config.Id, state.ActiveConfigurationId);
         panel.WaitForAssertion(() => Assert.Contains(state.BaseUrl!, panel.Markup));
 
-        panel.WaitForAssertion(() => panel.FindAll("button").Single(b => b.TextContent.Contains("Stop")).Click());
+        panel.WaitForAssertion(() => panel.FindAll(".mud-drawer button").Single(b => b.TextContent.Contains("Stop")).Click());
         await SolveliaTestContext.WaitUntil(() => !state.IsRunning);
     }
 }

@@ -4,6 +4,7 @@ using Microsoft.FluentUI.AspNetCore.Components;
 using MudBlazor;
 using Mythetech.Framework.Infrastructure;
 using Mythetech.Framework.Infrastructure.Settings;
+using Solvelia.Components;
 using Solvelia.Components.Infrastructure.Keyboard;
 using Solvelia.Components.SessionStats;
 using Solvelia.Components.Settings;
@@ -13,14 +14,16 @@ namespace Solvelia.Tests.Settings;
 
 public class SettingsTests
 {
-    private static async Task<IRenderedComponent<MudDialogProvider>> OpenDialog(SolveliaTestContext ctx, IRenderedComponent<MudDialogProvider>? dialogs = null)
+    /// <summary>Opens the settings dialog from the side strip's Settings button (the one above the drawer toggle).</summary>
+    private static IRenderedComponent<MainLayout> OpenDialog(SolveliaTestContext ctx, IRenderedComponent<MainLayout>? layout = null)
     {
-        dialogs ??= ctx.RenderDialogs();
-        await dialogs.InvokeAsync(() => ctx.Get<MudBlazor.IDialogService>().ShowAsync<SettingsDialog>("Settings"));
-        return dialogs;
+        layout ??= ctx.RenderLayout();
+        layout.FindAll(".app-context-panel .mud-icon-button")[^2].Click();
+        layout.WaitForAssertion(() => layout.Find(".mf-settings-dialog"));
+        return layout;
     }
 
-    private static void ToggleSessionStats(IRenderedComponent<MudDialogProvider> dialogs) =>
+    private static void ToggleSessionStats(IRenderedComponent<MainLayout> dialogs) =>
         dialogs.WaitForAssertion(() => dialogs.Find("#section-SessionStats input[type=checkbox]").Change(false));
 
     [Fact]
@@ -31,13 +34,14 @@ public class SettingsTests
         var changes = 0;
         settingsState.SettingsChanged += _ => changes++;
 
-        var dialogs = await OpenDialog(ctx);
+        var dialogs = OpenDialog(ctx);
         ToggleSessionStats(dialogs);
         dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Cancel")).Click();
         Assert.True(ctx.Get<SessionStatsSettings>().ShowSessionStats);
         Assert.Equal(0, changes);
 
-        await OpenDialog(ctx, dialogs);
+        dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll(".mf-settings-dialog")));
+        OpenDialog(ctx, dialogs);
         ToggleSessionStats(dialogs);
         dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Done")).Click());
         await SolveliaTestContext.WaitUntil(() => changes == 1);
@@ -50,8 +54,7 @@ public class SettingsTests
     public async Task The_default_method_is_chosen_among_the_dropdown_methods_and_taken_by_a_new_tab()
     {
         await using var ctx = new SolveliaTestContext();
-        var layout = ctx.RenderLayout(typeof(Solvelia.Components.Http.RequestsPage));
-        layout.FindAll(".app-context-panel .mud-icon-button")[^2].Click();
+        var layout = OpenDialog(ctx, ctx.RenderLayout(typeof(Solvelia.Components.Http.RequestsPage)));
 
         layout.WaitForAssertion(() => layout.FindComponent<Mythetech.Framework.Components.Settings.SettingsPanel>());
         var select = layout.FindComponent<Mythetech.Framework.Components.Settings.SettingsPanel>().FindComponents<MudSelect<string>>().Single(s => s.FindComponents<MudSelectItem<string>>().Any(i => i.Instance.Value == "PATCH"));
@@ -70,7 +73,7 @@ public class SettingsTests
     {
         await using var ctx = new SolveliaTestContext();
         ctx.Get<VariableState>().CreateVariable(Variable.Create("Key", "Value", false, "staging"));
-        var dialogs = await OpenDialog(ctx);
+        var dialogs = OpenDialog(ctx);
 
         var editor = dialogs.FindComponent<Solvelia.Components.Settings.Editors.EnvironmentSelectEditor>();
         var select = editor.FindComponent<MudSelect<string>>();
@@ -87,15 +90,15 @@ public class SettingsTests
     public async Task A_shortcut_raises_its_callback_and_is_listed_in_the_keyboard_section()
     {
         await using var ctx = new SolveliaTestContext();
-        var opened = 0;
-        ctx.Render<KeyboardShortcuts>(p => p.Add(x => x.OnOpenVariables, () => opened++));
+        var layout = ctx.RenderLayout();
         var keys = ctx.Get<IKeyCodeService>();
 
-        await keys.Listeners.Single().OnKeyDownAsync(new FluentKeyCodeEventArgs { KeyCode = 'V', ShiftKey = true, AltKey = true });
         await keys.Listeners.Single().OnKeyDownAsync(new FluentKeyCodeEventArgs { KeyCode = 'V', CtrlKey = true });
-        Assert.Equal(1, opened);
+        Assert.Empty(layout.FindComponents<VariablesPanel>());
+        await keys.Listeners.Single().OnKeyDownAsync(new FluentKeyCodeEventArgs { KeyCode = 'V', ShiftKey = true, AltKey = true });
+        layout.WaitForAssertion(() => Assert.Single(layout.FindComponents<VariablesPanel>()));
 
-        var dialogs = await OpenDialog(ctx);
+        var dialogs = OpenDialog(ctx, layout);
         dialogs.WaitForAssertion(() => Assert.Contains("Alt + Shift + V", dialogs.Find("#section-Keyboard").TextContent));
     }
 }

@@ -35,24 +35,4 @@ public class SharedComponentsTests
         await ctx.Services.GetRequiredService<IMessageBus>().PublishAsync(new AddNotification("Again", Severity.Info));
         Assert.Single(snackbar.ShownSnackbars);
     }
-
-    [Fact]
-    public async Task DynamicTabs_raise_ItemAdded_and_ItemClosed()
-    {
-        await using var ctx = new SolveliaTestContext();
-        ctx.RenderPopovers();
-        var items = new List<SolveliaNetworkRequest> { new() { Name = "One" }, new() { Name = "Two" } };
-        var added = 0;
-        SolveliaNetworkRequest closed = null;
-        var cut = ctx.Render<SolveliaDynamicTabs<SolveliaNetworkRequest>>(p => p
-            .Add(x => x.Items, items)
-            .Add(x => x.ItemAdded, () => added++)
-            .Add(x => x.ItemClosed, r => { closed = r; items.Remove(r); }));
-
-        await cut.FindAll(".mud-tab .mud-tabs-panel-header button")[^1].ClickAsync(new());
-        Assert.Equal("Two", closed?.Name);
-
-        await cut.Find("button.icon-btn-sm").ClickAsync(new());
-        Assert.Equal(1, added);
-    }
 }

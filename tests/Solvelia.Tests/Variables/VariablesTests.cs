@@ -9,16 +9,18 @@ namespace Solvelia.Tests.Variables;
 
 public class VariablesTests
 {
+    private static void ClickIcon(IRenderedComponent<Solvelia.Components.MainLayout> layout, string tooltip) =>
+        layout.WaitForAssertion(() => layout.FindComponents<Solvelia.Components.Shared.SolveliaIconButton>().First(b => b.Instance.Tooltip == tooltip).Find("button").Click());
+
     [Fact]
     public async Task The_panel_lists_environments_and_saves_an_edited_value()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderDialogs();
         var state = ctx.Get<VariableState>();
         state.CreateVariable(Variable.Create("host", "one.example", false, VariableGroups.SystemGroup));
         state.CreateVariable(Variable.Create("token", "abc", true, "dev"));
 
-        var panel = ctx.Render<VariablesPanel>();
+        var panel = ctx.OpenSideItem("Variables");
         Assert.Contains("Global", panel.Markup);
         Assert.Contains("dev", panel.Markup);
 
@@ -33,18 +35,16 @@ public class VariablesTests
     public async Task Deleting_a_variable_from_its_menu_can_be_undone()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderDialogs();
-        var snackbars = ctx.Render<MudSnackbarProvider>();
         var state = ctx.Get<VariableState>();
         var variable = Variable.Create("host", "one.example", false, VariableGroups.SystemGroup);
         state.CreateVariable(variable);
-        var panel = ctx.Render<VariablesPanel>();
+        var panel = ctx.OpenSideItem("Variables");
 
         panel.WaitForAssertion(() => panel.FindAll("tbody .mud-menu-activator").Last().Click());
-        ctx.Popovers.WaitForAssertion(() => ctx.Popovers.FindAll(".mud-menu-item").Single(i => i.TextContent.Contains("Delete Variable")).Click());
+        panel.WaitForAssertion(() => panel.FindAll(".mud-popover-open .mud-menu-item").Single(i => i.TextContent.Contains("Delete Variable")).Click());
         panel.WaitForAssertion(() => Assert.Empty(state.Variables));
 
-        snackbars.WaitForAssertion(() => snackbars.Find(".mud-snackbar-action-button").Click());
+        panel.WaitForAssertion(() => panel.Find(".mud-snackbar-action-button").Click());
         Assert.Equal(variable.Id, Assert.Single(state.Variables).Id);
     }
 
@@ -91,10 +91,11 @@ public class VariablesTests
     public async Task The_help_lists_every_supported_dynamic_variable()
     {
         await using var ctx = new SolveliaTestContext();
-        var dialogs = ctx.RenderDialogs();
-        await dialogs.InvokeAsync(() => ctx.Get<IDialogService>().ShowAsync<VariableHelpDialog>("Help"));
+        var panel = ctx.OpenSideItem("Variables");
+        ClickIcon(panel, "Variable syntax help");
+        panel.WaitForAssertion(() => Assert.Contains("{{$guid}}", panel.Find(".mud-dialog").InnerHtml));
         foreach (var name in DynamicVariableResolver.SupportedVariables)
-            Assert.Contains("{{" + name + "}}", dialogs.Markup);
+            Assert.Contains("{{" + name + "}}", panel.Find(".mud-dialog").InnerHtml);
     }
 
     [Fact]
@@ -103,26 +104,28 @@ public class VariablesTests
         await using var ctx = new SolveliaTestContext();
         File.WriteAllText(Path.Combine(ctx.DataDirectory, "secrets.json"),
             """[{"key":"db-pass","name":"Database","value":"x"},{"key":"api-key","name":"API","value":"y"}]""");
-        var dialogs = ctx.RenderDialogs();
-        IDialogReference dialog = null;
-        await dialogs.InvokeAsync(async () => dialog = await ctx.Get<IDialogService>().ShowAsync<SecretPickerDialog>("Secret"));
+        var state = ctx.Get<VariableState>();
+        state.CreateVariable(Variable.Create("password", "plain", false, VariableGroups.SystemGroup));
+        var panel = ctx.OpenSideItem("Variables");
+        ClickIcon(panel, "Select from secret manager");
 
-        dialogs.WaitForAssertion(() => Assert.Contains("api-key", dialogs.Markup));
-        dialogs.Find(".mud-dialog input[type=text]").Input("datab");
-        dialogs.WaitForAssertion(() => Assert.DoesNotContain("api-key", dialogs.Markup));
-        dialogs.FindAll(".mud-list-item").Single(e => e.TextContent.Contains("db-pass")).Click();
-        dialogs.FindAll(".mud-dialog-actions button").Last().Click();
+        panel.WaitForAssertion(() => Assert.Contains("api-key", panel.Find(".mud-dialog").InnerHtml));
+        panel.Find(".mud-dialog input[type=text]").Input("datab");
+        panel.WaitForAssertion(() => Assert.DoesNotContain("api-key", panel.Find(".mud-dialog").InnerHtml));
+        panel.WaitForAssertion(() => panel.FindAll(".mud-dialog .mud-list-item").Single(e => e.TextContent.Contains("db-pass")).Click());
+        panel.WaitForAssertion(() => panel.FindAll(".mud-dialog-actions button").Last().Click());
 
-        Assert.Equal("$secret:db-pass", (await dialog.Result).Data);
+        panel.WaitForAssertion(() => Assert.Equal(("$secret:db-pass", true), (state.Variables.Single().Value, state.Variables.Single().Secret)));
     }
 
     [Fact]
     public async Task The_environment_dropdown_sets_the_active_environment()
     {
         await using var ctx = new SolveliaTestContext();
-        ctx.RenderPopovers();
         ctx.Get<VariableState>().CreateVariable(Variable.Create("Key", "Value", false, "staging"));
-        var dropdown = ctx.Render<EnvironmentDropdown>();
+        var page = ctx.RenderLayout(typeof(Solvelia.Components.Http.RequestsPage));
+        page.WaitForAssertion(() => page.FindComponent<EnvironmentDropdown>());
+        var dropdown = page.FindComponent<EnvironmentDropdown>();
 
         await dropdown.FindComponent<MudSelect<string>>().InvokeAsync(() => dropdown.FindComponent<MudSelect<string>>().Instance.SelectOption("staging"));
         Assert.Equal("staging", ctx.Get<SolveliaAppState>().ActiveEnvironment);
