@@ -115,6 +115,10 @@ public class RequestSenderTests
         var failed = await sender.SendAsync(unreachable, CancellationToken.None);
         Assert.Equal((HttpStatusCode)0, failed.HttpStatusCode);
         Assert.Contains("refused", unreachable.DisplayText, StringComparison.OrdinalIgnoreCase);
-        Assert.Equal(2, ctx.Get<IHistoryService>().GetHistory()!.Count());
+
+        var empty = Tab(new HttpRequest { RequestUri = "" });
+        Assert.Equal((HttpStatusCode)0, (await sender.SendAsync(empty, CancellationToken.None)).HttpStatusCode);
+        Assert.Contains("invalid request URI", empty.DisplayText);
+        Assert.Equal(3, ctx.Get<IHistoryService>().GetHistory()!.Count());
     }
 }
