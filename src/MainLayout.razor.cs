@@ -349,7 +349,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
             await AppState.SetSystemColorMode();
             
             // Restore the last active environment if it still exists
-            if (!_hasRestoredEnvironment)
+            if (!_hasRestoredEnvironment && VariableState.Environments.Count > 0)
             {
                 // If Environments is still empty at this point, nothing is restored here.
                 // HandleVariableStateChanged retries once the variables finish loading.
@@ -515,14 +515,21 @@ public class MainLayout : LayoutComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Assets are loaded one plugin at a time, in EnabledPlugins order. A failure in any plugin
-    /// propagates to OnAfterRenderAsync.
+    /// Assets are loaded one plugin at a time, in EnabledPlugins order. A failure in one plugin is
+    /// logged, and the others and the rest of OnAfterRenderAsync still run.
     /// </summary>
     private async Task LoadAllPluginAssetsAsync()
     {
         foreach (var plugin in PluginState.EnabledPlugins)
         {
-            await PluginLoader.LoadPluginAssetsAsync(plugin);
+            try
+            {
+                await PluginLoader.LoadPluginAssetsAsync(plugin);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, "Failed to load the assets of plugin {Plugin}", plugin.Manifest?.Name);
+            }
         }
     }
 
@@ -544,9 +551,10 @@ public class MainLayout : LayoutComponentBase, IDisposable
             // Saved plugin state is loaded only after the plugins are initialized.
             await PluginState.LoadStateAsync();
         }
-        catch
+        catch (Exception ex)
         {
             // Plugin loading should not break the app
+            Logger.LogError(ex, "Failed to initialize plugins");
         }
     }
     

@@ -144,6 +144,8 @@ public partial class ContextPanel : ComponentBase, IDisposable
         {
             _activeItem = null;
             await DrawerToggled.InvokeAsync();
+            StateHasChanged();
+            return;
         }
         // Assigned after the awaited toggles so the clicked item ends up selected even if a toggle
         // raises AppState.OnChange and SideBarChanged clears _activeItem.

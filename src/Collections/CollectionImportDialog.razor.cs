@@ -156,7 +156,7 @@ public class CollectionImportDialog : ComponentBase
         var r = int.Parse(hex.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
         var g = int.Parse(hex.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
         var b = int.Parse(hex.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
-        return $"rgba({r}, {g}, {b}, {opacity})";
+        return FormattableString.Invariant($"rgba({r}, {g}, {b}, {opacity})");
     }
     
     private bool importError = false;

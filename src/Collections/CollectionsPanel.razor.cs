@@ -121,8 +121,8 @@ public partial class CollectionsPanel
         {
             try
             {
-                Snackbar.AddSolveliaSuccess("Request added", opts => opts.SuccessIcon = SolveliaIcons.CollectionItemAdded);
                 CollectionsService.AddRequestToCollection(collection.Id, result.Data as RequestModel);
+                Snackbar.AddSolveliaSuccess("Request added", opts => opts.SuccessIcon = SolveliaIcons.CollectionItemAdded);
                 ReloadCollections();
             }
             catch (Exception)
@@ -197,6 +197,7 @@ public partial class CollectionsPanel
 
                 var request = collection?.Requests.FirstOrDefault(x => x.Id == args.Request.Id)
                     ?? throw new InvalidOperationException("Cannot update request that doesn't exist");
+                collection.Requests[collection.Requests.IndexOf(request)] = (RequestModel)result.Data!;
 
                 // Saves the whole collection holding the request, then reloads so the cards
                 // reflect what the service stored.

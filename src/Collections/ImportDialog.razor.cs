@@ -189,6 +189,6 @@ public class ImportDialog : ComponentBase
         var r = int.Parse(hex[..2], NumberStyles.HexNumber);
         var g = int.Parse(hex[2..4], NumberStyles.HexNumber);
         var b = int.Parse(hex[4..6], NumberStyles.HexNumber);
-        return $"rgba({r}, {g}, {b}, {opacity})";
+        return FormattableString.Invariant($"rgba({r}, {g}, {b}, {opacity})");
     }
 }

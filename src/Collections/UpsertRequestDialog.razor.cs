@@ -9,7 +9,7 @@ using System.Net.Http;
 namespace Solvelia.Components.Collections;
 
 /// <summary>
-/// Dialog for creating or editing a request's method and URI; it closes with the edited request on
+/// Dialog for creating or editing a request's method and URI; it closes with the edited copy on
 /// Save.
 /// </summary>
 public class UpsertRequestDialog : ComponentBase
@@ -75,9 +75,9 @@ public class UpsertRequestDialog : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
-        // Edits the passed request in place rather than a copy, so URI changes reach the caller's
-        // object even before Save; a missing request is replaced by a new one.
-        _newRequest = InitialRequest ?? (InitialRequest = new HttpRequest());
+        // Edits a copy of the passed request, so a cancelled edit leaves the caller's object as it
+        // was; a missing request is replaced by a new one.
+        _newRequest = InitialRequest?.Copy() ?? (InitialRequest = new HttpRequest());
     }
 
 

@@ -302,12 +302,12 @@ public partial class RequestPanel
         
         var content = await _editor.Editor?.GetValue();
         
+        // The snackbar shows only when something was copied.
         if (!string.IsNullOrWhiteSpace(content))
         {
             await JsApiService.CopyToClipboardAsync(content);
+            Snackbar.Add("Copied request body to clipboard", Severity.Info);
         }
-        // The snackbar shows even when the body is blank and nothing was copied.
-        Snackbar.Add("Copied request body to clipboard", Severity.Info);
     }
 
     public async Task FormatDocumentAsync()

@@ -192,12 +192,12 @@ namespace Solvelia.Components.Http
                 }
             }
 
-            // Empty or whitespace-only content is never written to the clipboard.
+            // Empty or whitespace-only content is never written to the clipboard, and no notice shows.
             if (!string.IsNullOrWhiteSpace(contentToCopy))
             {
                 await JsApiService.CopyToClipboardAsync(contentToCopy);
+                Snackbar.Add("Copied response body to clipboard", Severity.Info);
             }
-            Snackbar.Add("Copied response body to clipboard", Severity.Info);
         }
 
         private async Task FormatDocumentAsync()

@@ -172,7 +172,7 @@ public class CookiePanel : ComponentBase, IDisposable
             Expires = c.Expires != DateTime.MinValue ? c.Expires.ToString("O") : null,
             c.Secure,
             c.HttpOnly,
-            Expired = c.Path.Contains(c.Domain),
+            c.Expired,
         })
         .ToList();
 

@@ -32,10 +32,7 @@ public partial class FormDataPanel : ComponentBase
 
     protected override void OnParametersSet()
     {
-        if (NetworkRequest?.Request?.FormData != null)
-        {
-            formDataEntries = NetworkRequest.Request.FormData.ToViewModel();
-        }
+        formDataEntries = NetworkRequest?.Request?.FormData?.ToViewModel() ?? new();
     }
 
     private void AddFormDataEntry(string key, string value)

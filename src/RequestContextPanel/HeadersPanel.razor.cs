@@ -19,6 +19,7 @@ public class HeadersPanel : ComponentBase, IDisposable
 
     private List<HeaderModel> requestHeaders = [];
     private List<HeaderModel> allHeaders = [];
+    private SolveliaNetworkRequest? _mergedRequest;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -160,7 +161,7 @@ public class HeadersPanel : ComponentBase, IDisposable
                 content.AddComponentParameter(15, "ReadOnly", true);
                 content.AddComponentParameter(16, "Dense", true);
                 content.AddComponentParameter(17, "Hover", true);
-                content.AddComponentParameter(18, "RowKeySelector", "x => x.Id");
+                content.AddComponentParameter(18, "RowKeySelector", (Func<DictionaryViewModel, object>)(x => x.Id));
                 content.AddComponentParameter(19, "Columns", (RenderFragment)(columns =>
                 {
                     columns.OpenComponent<PropertyColumn<DictionaryViewModel, string>>(20);
@@ -316,8 +317,8 @@ public class HeadersPanel : ComponentBase, IDisposable
 
     /// <summary>
     /// async void is needed to match the event signature. Exceptions thrown here are not observed
-    /// by any caller. InvokeAsync moves the re-render onto the renderer's context, because the
-    /// event may be raised elsewhere. A state with no Active request is ignored, and the panel
+    /// by any caller. InvokeAsync moves the reload and re-render onto the renderer's context,
+    /// because the event may be raised elsewhere. A state with no Active request is ignored, and the panel
     /// keeps its current request.
     /// </summary>
     private async void HandleAppStateChanged(SolveliaAppState state)
@@ -326,10 +327,13 @@ public class HeadersPanel : ComponentBase, IDisposable
         {
             // Overwrites the parameter locally. The next OnParametersSet from the parent will
             // replace it again.
-            NetworkRequest = state.Active;
-            LoadOrMergeHeaders();
-            UpdateAllHeaders();
-            await InvokeAsync(StateHasChanged);
+            await InvokeAsync(() =>
+            {
+                NetworkRequest = state.Active;
+                LoadOrMergeHeaders();
+                UpdateAllHeaders();
+                StateHasChanged();
+            });
         }
     }
 
@@ -338,7 +342,8 @@ public class HeadersPanel : ComponentBase, IDisposable
     /// HeaderModel objects, so Id and Enabled survive a reload. Keys match case-insensitively.
     /// Example: the user has [X-A (enabled), Accept (disabled)] and the request now holds [x-a: 2].
     /// The result is [X-A = 2, same object and still enabled], then [Accept, still disabled].
-    /// Accept survives because it was never synced back into the request. Returns without touching
+    /// Accept survives because it was never synced back into the request; such rows are kept only
+    /// while the request is the same one. Returns without touching
     /// requestHeaders when there is no request header list.
     /// </summary>
     private void LoadOrMergeHeaders()
@@ -373,13 +378,17 @@ public class HeadersPanel : ComponentBase, IDisposable
             }
         }
 
-        // Add any custom headers that weren't in the original request
-        foreach (var custom in preservedHeaders.Values)
+        // Add any custom headers that weren't in the original request, while it is the same request
+        if (ReferenceEquals(NetworkRequest, _mergedRequest))
         {
-            merged.Add(custom);
+            foreach (var custom in preservedHeaders.Values)
+            {
+                merged.Add(custom);
+            }
         }
 
         requestHeaders = merged;
+        _mergedRequest = NetworkRequest;
     }
 
     /// <summary>

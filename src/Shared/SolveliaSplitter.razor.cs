@@ -42,7 +42,7 @@ public class SolveliaSplitter : SolveliaBaseComponent
         __builder.AddComponentParameter(7, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)(Class + " mud-height-full")));
         // Maps the Fluent stroke variables to the MudBlazor palette so the bar follows the app
         // theme. The last variable is set to fully transparent white.
-        __builder.AddComponentParameter(8, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)(Style + " --neutral-stroke-rest: var(--mud-palette-tertiary); --neutral-stroke-hover: var(--mud-palette-primary); --neutral-stroke-active: var(--mud-palette-primary-lighten); --neutral-stroke-strong-rest:rgb(255 255 255 / 0%)")));
+        __builder.AddComponentParameter(8, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)(Style + "; --neutral-stroke-rest: var(--mud-palette-tertiary); --neutral-stroke-hover: var(--mud-palette-primary); --neutral-stroke-active: var(--mud-palette-primary-lighten); --neutral-stroke-strong-rest:rgb(255 255 255 / 0%)")));
         // Bar thickness is fixed at 2 and cannot be set by callers.
         __builder.AddComponentParameter(9, "BarSize", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(2));
         __builder.AddComponentParameter(10, "OnResized", (object)SplitterResized);

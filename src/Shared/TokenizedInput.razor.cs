@@ -36,10 +36,10 @@ public partial class TokenizedInput : SolveliaBaseComponent
 
     /// <summary>
     /// Group 1 is the name inside the braces, with an optional leading '$' and an optional ':'
-    /// suffix with no whitespace. For example, "{{$guid}}" yields "$guid" and "{{env:api_key}}"
+    /// suffix with no whitespace or braces. For example, "{{$guid}}" yields "$guid" and "{{env:api_key}}"
     /// yields "env:api_key".
     /// </summary>
-    private static readonly Regex VarPattern = new(@"\{\{(\$?\w+(?::\S+)?)\}\}", RegexOptions.Compiled);
+    private static readonly Regex VarPattern = new(@"\{\{(\$?\w+(?::[^\s{}]+)?)\}\}", RegexOptions.Compiled);
 
     private ElementReference _inputRef;
     private ElementReference _overlayRef;

@@ -9,6 +9,8 @@ public class SamplePluginManifest : PluginManifest
     public override string Id => "sample-plugin";
 
     public override string Name => "Sample Plugin";
+
+    public override IEnumerable<string> Stylesheets => ["sample.css"];
 }
 
 [PluginContextPanel("Sample", "sample-icon")]

@@ -37,13 +37,12 @@ public partial class QueryParamsEditor
 
         try
         {
+            // A '?' inside the fragment starts no query, so "#x?y" is not treated as having one.
             var queryStart = RequestUri.IndexOf('?');
-            if (queryStart < 0)
+            var fragmentStart = RequestUri.IndexOf('#');
+            if (queryStart < 0 || (fragmentStart >= 0 && fragmentStart < queryStart))
                 return;
 
-            // The fragment is searched only after the '?', so "#x?y" is not treated as having a
-            // query.
-            var fragmentStart = RequestUri.IndexOf('#', queryStart);
             var queryString = fragmentStart >= 0 
                 ? RequestUri.Substring(queryStart + 1, fragmentStart - queryStart - 1)
                 : RequestUri.Substring(queryStart + 1);

@@ -69,6 +69,11 @@ public class CollectionsTests
         ClickIcon(panel, "Edit");
         SaveRequestDialog("http://h/edited");
         panel.WaitForAssertion(() => Assert.Contains("http://h/edited", Assert.Single(Listed())));
+        ClickIcon(panel, "Edit");
+        panel.WaitForAssertion(() => panel.FindAll(".mud-dialog input").Last().Change("http://h/cancelled"));
+        panel.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Cancel").Click();
+        panel.WaitForAssertion(() => Assert.Empty(panel.FindAll(".mud-dialog")));
+        Assert.Contains("http://h/edited", Assert.Single(Listed()));
         ClickIcon(panel, "Delete");
         panel.WaitForAssertion(() => Assert.Empty(Listed()));
         Assert.Empty(service.GetCollections().Single().Requests);

@@ -18,7 +18,9 @@ public class FrameworkTests
         await using var ctx = new SolveliaTestContext();
         CopyToData(ctx, "plugins", "Solvelia.Tests.Plugin.dll");
         CopyToData(ctx, "plugins", "xunit.core.dll");
+        ctx.JSInterop.SetupModule("./_content/Mythetech.Framework/framework.js").SetupVoid("addStylesheet", _ => true).SetException(new Microsoft.JSInterop.JSException("blocked"));
         var layout = ctx.RenderLayout();
+        await SolveliaTestContext.WaitUntil(() => ctx.JSInterop.Invocations["solveliaSplash.hide"].Count == 1);
 
         layout.WaitForAssertion(() => layout.Find(".app-context-panel button[aria-label=Sample]").Click());
         layout.WaitForAssertion(() => Assert.Contains("Sample panel", layout.Markup));

@@ -161,6 +161,10 @@ public class RequestPagesTests
         dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog input").Single(i => i.GetAttribute("value") == "1").Change("2"));
         dialogs.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").Click();
         page.WaitForAssertion(() => Assert.Equal("http://h/items?a=2", request.RequestUri));
+
+        request.RequestUri = "http://h/p#x?y=1";
+        await views.InvokeAsync(() => views.Instance.ValueChanged.InvokeAsync(RequestPanelViewType.QueryParams));
+        Assert.DoesNotContain(page.FindAll("tbody input"), i => i.GetAttribute("value") is "y" or "2");
     }
 
     [Fact]

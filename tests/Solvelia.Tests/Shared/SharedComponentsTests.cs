@@ -15,10 +15,10 @@ public class SharedComponentsTests
     public async Task TokenizedInput_splits_variable_tokens_from_text()
     {
         await using var ctx = new SolveliaTestContext();
-        var cut = ctx.Render<TokenizedInput>(p => p.Add(x => x.Value, "https://{{host}}/users/{{$guid}}"));
+        var cut = ctx.Render<TokenizedInput>(p => p.Add(x => x.Value, "https://{{host}}/users/{{$guid}}?k={{env:key}}{{b}}"));
 
-        Assert.Equal(new[] { "host", "$guid" }, cut.FindAll(".token-name").Select(e => e.TextContent));
-        Assert.Equal(new[] { "https://", "/users/" }, cut.FindAll(".token-text").Select(e => e.TextContent));
+        Assert.Equal(new[] { "host", "$guid", "env:key", "b" }, cut.FindAll(".token-name").Select(e => e.TextContent));
+        Assert.Equal(new[] { "https://", "/users/", "?k=" }, cut.FindAll(".token-text").Select(e => e.TextContent));
     }
 
     [Fact]
