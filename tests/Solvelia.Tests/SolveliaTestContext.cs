@@ -60,11 +60,22 @@ public class SolveliaTestContext : BunitContext
         return layout;
     }
 
-    /// <summary>Waits, up to ten seconds, for work that components finish after rendering.</summary>
+    /// <summary>
+    /// Waits, up to ten seconds, for work that components finish after rendering; a read that throws
+    /// because the renderer is changing what it reads is tried again.
+    /// </summary>
     public static async Task WaitUntil(Func<bool> condition)
     {
-        for (var i = 0; i < 500 && !condition(); i++)
+        for (var i = 0; i < 500; i++)
+        {
+            try
+            {
+                if (condition())
+                    return;
+            }
+            catch (InvalidOperationException) { }
             await Task.Delay(20);
+        }
         Assert.True(condition());
     }
 

@@ -25,11 +25,11 @@ public class CollectionsTests
 
         panel.WaitForAssertion(() => panel.FindAll("button").Single(b => b.TextContent.Contains("Add Collection")).Click());
         ClickIcon(panel, "Create Collection");
-        Assert.Equal(2, service.GetCollections().Count);
+        panel.WaitForAssertion(() => Assert.Equal(2, service.GetCollections().Count));
 
-        panel.FindAll(".collection-card-clickable")[0].Click();
-        panel.FindComponent<SolveliaEditableTitle>().Find(".mud-input-adornment button").Click();
-        panel.Find(".mud-input-slot").Change("Renamed");
+        panel.WaitForAssertion(() => panel.FindAll(".collection-card-clickable")[0].Click());
+        panel.WaitForAssertion(() => panel.FindComponent<SolveliaEditableTitle>().Find(".mud-input-adornment button").Click());
+        panel.WaitForAssertion(() => panel.Find(".mud-input-slot").Change("Renamed"));
         panel.Find(".mud-input-slot").KeyDown("Enter");
         panel.WaitForAssertion(() => Assert.Contains(service.GetCollections(), c => c.Name == "Renamed"));
 

@@ -100,11 +100,12 @@ public class RequestPagesTests
         state.SetActive(tab.Id);
         var panel = ctx.OpenSideItem("History");
 
+        panel.WaitForAssertion(() => Assert.Equal(2, panel.FindAll(".mud-drawer .mud-list-item").Count));
         var rows = panel.FindAll(".mud-drawer .mud-list-item");
         Assert.Contains("new.example", rows[0].TextContent);
         Assert.Contains("old.example", rows[1].TextContent);
         rows[0].Click();
-        Assert.Equal("http://new.example/", state.Active!.Request.RequestUri);
+        panel.WaitForAssertion(() => Assert.Equal("http://new.example/", state.Active!.Request.RequestUri));
         Assert.Equal("DELETE", state.Active.Request.Method!.Method);
     }
 
@@ -153,7 +154,7 @@ public class RequestPagesTests
         page.WaitForAssertion(() => page.FindComponents<SolveliaIconButton>().Single(b => b.Instance.Tooltip == "Add Header").Find("button").Click());
         page.WaitForAssertion(() => page.Find("input[placeholder=Key]").Change("X-Trace"));
         page.Find("input[placeholder=Value]").Change("on");
-        Assert.Equal([new("X-Trace", "on")], request.Headers);
+        page.WaitForAssertion(() => Assert.Equal([new("X-Trace", "on")], request.Headers));
 
         request.RequestUri = "http://h/items?a=1";
         await views.InvokeAsync(() => views.Instance.ValueChanged.InvokeAsync(RequestPanelViewType.QueryParams));

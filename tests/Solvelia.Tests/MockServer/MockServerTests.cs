@@ -107,7 +107,7 @@ public class MockServerTests
         var dialogs = page;
 
         page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("New Configuration")).Click());
-        Assert.Equal(2, state.Configurations.Count);
+        page.WaitForAssertion(() => Assert.Equal(2, state.Configurations.Count));
         Assert.EndsWith($"/mock-server/{state.Configurations[1].Id}", ctx.Services.GetService(typeof(NavigationManager)) is NavigationManager nav ? nav.Uri : "");
 
         ctx.Get<NavigationManager>().NavigateTo("/mock-server");
@@ -135,14 +135,14 @@ public class MockServerTests
 
         page.WaitForAssertion(() => page.FindAll("button").Single(b => b.TextContent.Contains("Add First Endpoint")).Click());
         page.FindAll(".mock-panel-header button").Single().Click();
-        Assert.Equal(2, page.FindAll(".endpoint-item").Count);
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".endpoint-item").Count));
         page.FindAll(".endpoint-item button")[0].Click();
-        Assert.Single(page.FindAll(".endpoint-item"));
+        page.WaitForAssertion(() => Assert.Single(page.FindAll(".endpoint-item")));
         Assert.Single(page.FindAll(".endpoint-item-selected"));
         Assert.DoesNotContain("/api/new-endpoint", File.ReadAllText(Path.Combine(ctx.DataDirectory, "mock-servers.json")));
 
         page.FindAll(".mock-server-toolbar button").Last().Click();
-        Assert.Equal("/api/new-endpoint", Assert.Single(state.GetConfiguration(first.Id)!.Endpoints).RoutePattern);
+        page.WaitForAssertion(() => Assert.Equal("/api/new-endpoint", Assert.Single(state.GetConfiguration(first.Id)!.Endpoints).RoutePattern));
 
         ctx.Get<NavigationManager>().NavigateTo($"/mock-server/{second.Id}");
         page.WaitForAssertion(() => Assert.Equal("Second", page.Find(".mock-server-toolbar input").GetAttribute("value")));
@@ -166,8 +166,8 @@ public class MockServerTests
         app.WaitForAssertion(() => Assert.Equal(3, app.FindAll(".endpoint-item").Count));
 
         app.FindAll(".mock-server-toolbar button").Last().Click();
-        var saved = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(ctx.DataDirectory, "mock-servers.json")));
-        Assert.Equal(3, saved.RootElement[0].GetProperty("Endpoints").GetArrayLength());
+        app.WaitForAssertion(() => Assert.Equal(3, System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(ctx.DataDirectory, "mock-servers.json")))
+            .RootElement[0].GetProperty("Endpoints").GetArrayLength()));
     }
 
     [Fact]

@@ -21,13 +21,13 @@ public class VariablesTests
         state.CreateVariable(Variable.Create("token", "abc", true, "dev"));
 
         var panel = ctx.OpenSideItem("Variables");
-        Assert.Contains("Global", panel.Markup);
+        panel.WaitForAssertion(() => Assert.Contains("Global", panel.Markup));
         Assert.Contains("dev", panel.Markup);
 
         var input = panel.FindAll("input").First(i => i.GetAttribute("value") == "one.example");
         input.Change("two.example");
         input.Blur();
-        Assert.Equal("two.example", Assert.Single(state.Variables, v => v.Key == "host").Value);
+        panel.WaitForAssertion(() => Assert.Equal("two.example", Assert.Single(state.Variables, v => v.Key == "host").Value));
         Assert.Equal("two.example", new VariableState(new AppDataFolder(ctx.DataDirectory)).Variables.Single(v => v.Key == "host").Value);
     }
 
@@ -71,7 +71,7 @@ public class VariablesTests
         Assert.Contains("OK", dialog.QuerySelectorAll(".mud-chip").Select(c => c.TextContent.Trim()));
         Assert.DoesNotContain("prod.example", dialog.InnerHtml);
         layout.Find(".mud-dialog input[type=checkbox]").Change(true);
-        Assert.Contains("s3cret", layout.Find(".mud-dialog").InnerHtml);
+        layout.WaitForAssertion(() => Assert.Contains("s3cret", layout.Find(".mud-dialog").InnerHtml));
     }
 
     [Fact]
