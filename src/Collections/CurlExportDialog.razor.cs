@@ -48,17 +48,17 @@ public class CurlExportDialog : ComponentBase
         __builder.AddAttribute(1, "TitleContent", (RenderFragment)((__builder2) =>
         {
             __builder2.OpenComponent<SolveliaStack>(2);
-            __builder2.AddComponentParameter(3, "Row", (object)true);
-            __builder2.AddComponentParameter(4, "AlignItems", (object)AlignItems.Center);
+            __builder2.AddComponentParameter(3, "Row", true);
+            __builder2.AddComponentParameter(4, "AlignItems", AlignItems.Center);
             __builder2.AddAttribute(5, "ChildContent", (RenderFragment)((__builder3) =>
             {
                 __builder3.OpenComponent<SolveliaIcon>(6);
-                __builder3.AddComponentParameter(7, "Icon", (object)SolveliaIcons.Code);
-                __builder3.AddComponentParameter(8, "Class", (object)"mr-3");
+                __builder3.AddComponentParameter(7, "Icon", SolveliaIcons.Code);
+                __builder3.AddComponentParameter(8, "Class", "mr-3");
                 __builder3.CloseComponent();
                 __builder3.AddMarkupContent(9, "\r\n            ");
                 __builder3.OpenComponent<SolveliaText>(10);
-                __builder3.AddComponentParameter(11, "Typo", (object)Typo.h6);
+                __builder3.AddComponentParameter(11, "Typo", Typo.h6);
                 __builder3.AddAttribute(12, "ChildContent", (RenderFragment)((__builder4) =>
                 {
                     __builder4.AddContent(13, "Export as cURL");
@@ -70,13 +70,13 @@ public class CurlExportDialog : ComponentBase
         __builder.AddAttribute(14, "DialogContent", (RenderFragment)((__builder2) =>
         {
             __builder2.OpenComponent<SolveliaStack>(15);
-            __builder2.AddComponentParameter(16, "Spacing", (object)4);
-            __builder2.AddComponentParameter(17, "Class", (object)"w-100");
+            __builder2.AddComponentParameter(16, "Spacing", 4);
+            __builder2.AddComponentParameter(17, "Class", "w-100");
             __builder2.AddAttribute(18, "ChildContent", (RenderFragment)((__builder3) =>
             {
                 __builder3.OpenComponent<SolveliaText>(19);
-                __builder3.AddComponentParameter(20, "Typo", (object)Typo.body2);
-                __builder3.AddComponentParameter(21, "Class", (object)"mud-text-secondary");
+                __builder3.AddComponentParameter(20, "Typo", Typo.body2);
+                __builder3.AddComponentParameter(21, "Class", "mud-text-secondary");
                 __builder3.AddAttribute(22, "ChildContent", (RenderFragment)((__builder4) =>
                 {
                     __builder4.AddMarkupContent(23, "\r\n                Copy this cURL command to use in your terminal or share with others.\r\n            ");
@@ -84,21 +84,21 @@ public class CurlExportDialog : ComponentBase
                 __builder3.CloseComponent();
                 __builder3.AddMarkupContent(24, "\r\n\r\n            ");
                 __builder3.OpenComponent<MudTextField<string>>(25);
-                __builder3.AddComponentParameter(26, "Value", (object)_curlCommand);
-                __builder3.AddComponentParameter(27, "ReadOnly", (object)true);
-                __builder3.AddComponentParameter(28, "Lines", (object)12);
-                __builder3.AddComponentParameter(29, "Variant", (object)Variant.Outlined);
-                __builder3.AddComponentParameter(30, "FullWidth", (object)true);
-                __builder3.AddComponentParameter(31, "Style", (object)"font-family: monospace;");
+                __builder3.AddComponentParameter(26, "Value", _curlCommand);
+                __builder3.AddComponentParameter(27, "ReadOnly", true);
+                __builder3.AddComponentParameter(28, "Lines", 12);
+                __builder3.AddComponentParameter(29, "Variant", Variant.Outlined);
+                __builder3.AddComponentParameter(30, "FullWidth", true);
+                __builder3.AddComponentParameter(31, "Style", "font-family: monospace;");
                 __builder3.CloseComponent();
                 // Shown only after CopyToClipboard has finished awaiting the clipboard call. If
                 // that call throws, the flag stays false and no alert appears.
                 if (_copied)
                 {
                     __builder3.OpenComponent<MudAlert>(32);
-                    __builder3.AddComponentParameter(33, "Class", (object)"w-100");
-                    __builder3.AddComponentParameter(34, "Severity", (object)Severity.Success);
-                    __builder3.AddComponentParameter(35, "Dense", (object)true);
+                    __builder3.AddComponentParameter(33, "Class", "w-100");
+                    __builder3.AddComponentParameter(34, "Severity", Severity.Success);
+                    __builder3.AddComponentParameter(35, "Dense", true);
                     __builder3.AddAttribute(36, "ChildContent", (RenderFragment)((__builder4) =>
                     {
                         __builder4.AddContent(37, "Copied to clipboard!");
@@ -111,8 +111,8 @@ public class CurlExportDialog : ComponentBase
         __builder.AddAttribute(38, "DialogActions", (RenderFragment)((__builder2) =>
         {
             __builder2.OpenComponent<SolveliaButton>(39);
-            __builder2.AddComponentParameter(40, "OnClick", (object)EventCallback.Factory.Create(this, Close));
-            __builder2.AddComponentParameter(41, "Variant", (object)Variant.Text);
+            __builder2.AddComponentParameter(40, "OnClick", EventCallback.Factory.Create(this, Close));
+            __builder2.AddComponentParameter(41, "Variant", Variant.Text);
             __builder2.AddAttribute(42, "ChildContent", (RenderFragment)((__builder3) =>
             {
                 __builder3.AddContent(43, "Close");
@@ -120,10 +120,10 @@ public class CurlExportDialog : ComponentBase
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(44, "\r\n        ");
             __builder2.OpenComponent<SolveliaButton>(45);
-            __builder2.AddComponentParameter(46, "OnClick", (object)EventCallback.Factory.Create(this, CopyToClipboard));
-            __builder2.AddComponentParameter(47, "Variant", (object)Variant.Filled);
-            __builder2.AddComponentParameter(48, "Color", (object)Color.Primary);
-            __builder2.AddComponentParameter(49, "StartIcon", (object)SolveliaIcons.Copy);
+            __builder2.AddComponentParameter(46, "OnClick", EventCallback.Factory.Create(this, CopyToClipboard));
+            __builder2.AddComponentParameter(47, "Variant", Variant.Filled);
+            __builder2.AddComponentParameter(48, "Color", Color.Primary);
+            __builder2.AddComponentParameter(49, "StartIcon", SolveliaIcons.Copy);
             __builder2.AddAttribute(50, "ChildContent", (RenderFragment)((__builder3) =>
             {
                 __builder3.AddMarkupContent(51, "\r\n            Copy\r\n        ");

@@ -155,7 +155,7 @@ public class HttpRequestMethodDropdown : SolveliaBaseComponent
                 items.AddComponentParameter(25, "Style", $"border-left:solid 4px {HttpMethodColors.Default};background-color:{GetBackgroundColor("", IsFocused("") ? 0.2D : 0.1D)};color:{HttpMethodColors.Default};");
                 // The "None" entry carries a null value, so choosing it reports null to
                 // SelectedMethodChanged.
-                items.AddComponentParameter(26, "Value", (string?)null);
+                items.AddComponentParameter(26, "Value", null);
                 items.AddComponentParameter(27, "ChildContent", (RenderFragment)(item =>
                 {
                     item.OpenComponent<SolveliaText>(28);

@@ -41,24 +41,24 @@ public class SolveliaIconButton : SolveliaBaseComponent
         {
             // The tooltip takes the button's Color so the bubble matches the button it describes.
             __builder.OpenComponent<MudTooltip>(0);
-            __builder.AddComponentParameter(1, "Text", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Tooltip));
-            __builder.AddComponentParameter(2, "Color", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color));
+            __builder.AddComponentParameter(1, "Text", Tooltip);
+            __builder.AddComponentParameter(2, "Color", Color);
             __builder.AddAttribute(3, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 // This button gets the same parameters as the plain branch further down. Keep the
                 // two lists in step when adding or renaming a parameter.
                 __builder2.OpenComponent<MudIconButton>(4);
-                __builder2.AddComponentParameter(5, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Class));
-                __builder2.AddComponentParameter(6, "Color", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color));
+                __builder2.AddComponentParameter(5, "Class", Class);
+                __builder2.AddComponentParameter(6, "Color", Color);
                 // Turns the parameterless OnClick into the mouse-event callback MudIconButton
                 // expects, with this component as the receiver so a click re-renders it.
-                __builder2.AddComponentParameter(7, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, OnClick)));
-                __builder2.AddComponentParameter(8, "ChildContent", (object)ChildContent);
-                __builder2.AddComponentParameter(9, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Style));
-                __builder2.AddComponentParameter(10, "Icon", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Icon));
-                __builder2.AddComponentParameter(11, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Size));
-                __builder2.AddComponentParameter(12, "Disabled", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Disabled));
-                __builder2.AddComponentParameter(13, "Variant", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Variant));
+                __builder2.AddComponentParameter(7, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
+                __builder2.AddComponentParameter(8, "ChildContent", ChildContent);
+                __builder2.AddComponentParameter(9, "Style", Style);
+                __builder2.AddComponentParameter(10, "Icon", Icon);
+                __builder2.AddComponentParameter(11, "Size", Size);
+                __builder2.AddComponentParameter(12, "Disabled", Disabled);
+                __builder2.AddComponentParameter(13, "Variant", Variant);
                 __builder2.CloseComponent();
             }));
             __builder.CloseComponent();
@@ -70,15 +70,15 @@ public class SolveliaIconButton : SolveliaBaseComponent
         // Sequence numbers here (14 onward) differ from the tooltip branch so the renderer treats
         // the two layouts as different nodes when Tooltip is switched on or off.
         __builder.OpenComponent<MudIconButton>(14);
-        __builder.AddComponentParameter(15, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Class));
-        __builder.AddComponentParameter(16, "Color", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color));
-        __builder.AddComponentParameter(17, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, OnClick)));
-        __builder.AddComponentParameter(18, "ChildContent", (object)ChildContent);
-        __builder.AddComponentParameter(19, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Style));
-        __builder.AddComponentParameter(20, "Icon", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Icon));
-        __builder.AddComponentParameter(21, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Size));
-        __builder.AddComponentParameter(22, "Disabled", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Disabled));
-        __builder.AddComponentParameter(23, "Variant", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Variant));
+        __builder.AddComponentParameter(15, "Class", Class);
+        __builder.AddComponentParameter(16, "Color", Color);
+        __builder.AddComponentParameter(17, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
+        __builder.AddComponentParameter(18, "ChildContent", ChildContent);
+        __builder.AddComponentParameter(19, "Style", Style);
+        __builder.AddComponentParameter(20, "Icon", Icon);
+        __builder.AddComponentParameter(21, "Size", Size);
+        __builder.AddComponentParameter(22, "Disabled", Disabled);
+        __builder.AddComponentParameter(23, "Variant", Variant);
         __builder.CloseComponent();
     }
 }

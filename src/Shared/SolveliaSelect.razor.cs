@@ -64,27 +64,27 @@ public class SolveliaSelect<T> : SolveliaBaseComponent
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<MudSelect<T>>(0);
-        __builder.AddComponentParameter(1, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Class));
-        __builder.AddComponentParameter(2, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Style));
-        __builder.AddComponentParameter(3, "Variant", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Variant));
-        __builder.AddComponentParameter(4, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Value));
+        __builder.AddComponentParameter(1, "Class", Class);
+        __builder.AddComponentParameter(2, "Style", Style);
+        __builder.AddComponentParameter(3, "Variant", Variant);
+        __builder.AddComponentParameter(4, "Value", Value);
         // Wraps ValueChanged with this component as the receiver, so a selection raises the
         // parent's callback and then re-renders this wrapper. Value only changes when the parent
         // binds it back.
-        __builder.AddComponentParameter(5, "ValueChanged", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(EventCallback.Factory.Create(this, ValueChanged)));
-        __builder.AddComponentParameter(6, "Label", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Label));
-        __builder.AddComponentParameter(7, "Placeholder", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Placeholder));
-        __builder.AddComponentParameter(8, "HelperText", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(HelperText));
-        __builder.AddComponentParameter(9, "FullWidth", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(FullWidth));
-        __builder.AddComponentParameter(10, "Dense", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Dense));
-        __builder.AddComponentParameter(11, "Disabled", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Disabled));
-        __builder.AddComponentParameter(12, "Required", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Required));
-        __builder.AddComponentParameter(13, "Clearable", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Clearable));
-        __builder.AddComponentParameter(14, "Adornment", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Adornment));
-        __builder.AddComponentParameter(15, "AdornmentColor", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(AdornmentColor));
-        __builder.AddComponentParameter(16, "InputClass", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(InputClass));
-        __builder.AddComponentParameter(17, "InputStyle", (object)InputStyle);
-        __builder.AddComponentParameter(18, "Margin", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Margin));
+        __builder.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create(this, ValueChanged));
+        __builder.AddComponentParameter(6, "Label", Label);
+        __builder.AddComponentParameter(7, "Placeholder", Placeholder);
+        __builder.AddComponentParameter(8, "HelperText", HelperText);
+        __builder.AddComponentParameter(9, "FullWidth", FullWidth);
+        __builder.AddComponentParameter(10, "Dense", Dense);
+        __builder.AddComponentParameter(11, "Disabled", Disabled);
+        __builder.AddComponentParameter(12, "Required", Required);
+        __builder.AddComponentParameter(13, "Clearable", Clearable);
+        __builder.AddComponentParameter(14, "Adornment", Adornment);
+        __builder.AddComponentParameter(15, "AdornmentColor", AdornmentColor);
+        __builder.AddComponentParameter(16, "InputClass", InputClass);
+        __builder.AddComponentParameter(17, "InputStyle", InputStyle);
+        __builder.AddComponentParameter(18, "Margin", Margin);
         // ChildContent is rendered inside MudSelect's own content, so the caller supplies the
         // select items there.
         __builder.AddAttribute(19, "ChildContent", (RenderFragment)((__builder2) =>

@@ -30,23 +30,23 @@ public class SolveliaSplitter : SolveliaBaseComponent
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<FluentSplitter>(0);
-        __builder.AddComponentParameter(1, "Panel1", (object)Panel1);
+        __builder.AddComponentParameter(1, "Panel1", Panel1);
         // A null size is sent as an empty string rather than null.
-        __builder.AddComponentParameter(2, "Panel1Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Panel1Size != null ? (string?)Panel1Size : ""));
+        __builder.AddComponentParameter(2, "Panel1Size", Panel1Size ?? "");
         __builder.AddComponentParameter(3, "Panel1MinSize", "50px");
-        __builder.AddComponentParameter(4, "Panel2", (object)Panel2);
-        __builder.AddComponentParameter(5, "Panel2Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Panel2Size != null ? (string?)Panel2Size : ""));
+        __builder.AddComponentParameter(4, "Panel2", Panel2);
+        __builder.AddComponentParameter(5, "Panel2Size", Panel2Size ?? "");
         __builder.AddComponentParameter(6, "Panel2MinSize", "50px");
         // String concatenation treats a null Class as empty, so the splitter always gets
         // mud-height-full and fills its parent's height.
-        __builder.AddComponentParameter(7, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)(Class + " mud-height-full")));
+        __builder.AddComponentParameter(7, "Class", Class + " mud-height-full");
         // Maps the Fluent stroke variables to the MudBlazor palette so the bar follows the app
         // theme. The last variable is set to fully transparent white.
-        __builder.AddComponentParameter(8, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)(Style + "; --neutral-stroke-rest: var(--mud-palette-tertiary); --neutral-stroke-hover: var(--mud-palette-primary); --neutral-stroke-active: var(--mud-palette-primary-lighten); --neutral-stroke-strong-rest:rgb(255 255 255 / 0%)")));
+        __builder.AddComponentParameter(8, "Style", Style + "; --neutral-stroke-rest: var(--mud-palette-tertiary); --neutral-stroke-hover: var(--mud-palette-primary); --neutral-stroke-active: var(--mud-palette-primary-lighten); --neutral-stroke-strong-rest:rgb(255 255 255 / 0%)");
         // Bar thickness is fixed at 2 and cannot be set by callers.
-        __builder.AddComponentParameter(9, "BarSize", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(2));
-        __builder.AddComponentParameter(10, "OnResized", (object)SplitterResized);
-        __builder.AddComponentParameter(11, "Orientation", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Orientation));
+        __builder.AddComponentParameter(9, "BarSize", 2);
+        __builder.AddComponentParameter(10, "OnResized", SplitterResized);
+        __builder.AddComponentParameter(11, "Orientation", Orientation);
         __builder.CloseComponent();
     }
 }

@@ -27,15 +27,15 @@ public class SolveliaStack : SolveliaBaseComponent
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<MudStack>(0);
-        // Cast to the nullable form MudStack's parameter takes; the value is always set, so the
-        // default enum value is sent when the caller leaves AlignItems unset.
-        __builder.AddComponentParameter(1, "AlignItems", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((AlignItems?)AlignItems));
-        __builder.AddComponentParameter(2, "ChildContent", (object)ChildContent);
-        __builder.AddComponentParameter(3, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)Class));
-        __builder.AddComponentParameter(4, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)Style));
-        __builder.AddComponentParameter(5, "Justify", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((Justify?)Justify));
-        __builder.AddComponentParameter(6, "Spacing", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Spacing));
-        __builder.AddComponentParameter(7, "Row", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Row));
+        // MudStack takes a nullable AlignItems; the value is always set, so the default enum value
+        // is sent when the caller leaves AlignItems unset.
+        __builder.AddComponentParameter(1, "AlignItems", AlignItems);
+        __builder.AddComponentParameter(2, "ChildContent", ChildContent);
+        __builder.AddComponentParameter(3, "Class", Class);
+        __builder.AddComponentParameter(4, "Style", Style);
+        __builder.AddComponentParameter(5, "Justify", Justify);
+        __builder.AddComponentParameter(6, "Spacing", Spacing);
+        __builder.AddComponentParameter(7, "Row", Row);
         __builder.CloseComponent();
     }
 }

@@ -24,14 +24,12 @@ public class SolveliaText : SolveliaBaseComponent
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<MudText>(0);
-        __builder.AddComponentParameter(1, "Align", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Align));
-        __builder.AddComponentParameter(2, "ChildContent", (object)ChildContent);
-        // Class and Style are cast to nullable strings to match the parameter types MudText
-        // declares.
-        __builder.AddComponentParameter(3, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)Class));
-        __builder.AddComponentParameter(4, "Color", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color));
-        __builder.AddComponentParameter(5, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)Style));
-        __builder.AddComponentParameter(6, "Typo", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Typo));
+        __builder.AddComponentParameter(1, "Align", Align);
+        __builder.AddComponentParameter(2, "ChildContent", ChildContent);
+        __builder.AddComponentParameter(3, "Class", Class);
+        __builder.AddComponentParameter(4, "Color", Color);
+        __builder.AddComponentParameter(5, "Style", Style);
+        __builder.AddComponentParameter(6, "Typo", Typo);
         __builder.CloseComponent();
     }
 }

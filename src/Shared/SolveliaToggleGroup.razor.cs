@@ -36,16 +36,16 @@ public class SolveliaToggleGroup<T> : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<MudToggleGroup<T>>(0);
-        __builder.AddComponentParameter(1, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Value));
-        __builder.AddComponentParameter(2, "ValueChanged", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(EventCallback.Factory.Create(this, ValueChanged)));
+        __builder.AddComponentParameter(1, "Value", Value);
+        __builder.AddComponentParameter(2, "ValueChanged", EventCallback.Factory.Create(this, ValueChanged));
         // Outline, size, check mark, colour and spacing are fixed here, so all toggle groups look
         // the same.
-        __builder.AddComponentParameter(3, "Outlined", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(true));
-        __builder.AddComponentParameter(4, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Size.Small));
-        __builder.AddComponentParameter(5, "CheckMark", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
-        __builder.AddComponentParameter(6, "Class", (object)"pa-1 gap-4 rounded-xl");
-        __builder.AddComponentParameter(7, "Color", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color.Primary));
-        __builder.AddComponentParameter(8, "Style", (object)"height:2rem;");
+        __builder.AddComponentParameter(3, "Outlined", true);
+        __builder.AddComponentParameter(4, "Size", Size.Small);
+        __builder.AddComponentParameter(5, "CheckMark", false);
+        __builder.AddComponentParameter(6, "Class", "pa-1 gap-4 rounded-xl");
+        __builder.AddComponentParameter(7, "Color", Color.Primary);
+        __builder.AddComponentParameter(8, "Style", "height:2rem;");
         __builder.AddAttribute(9, "ChildContent", (RenderFragment)((__builder2) =>
         {
             // Items is enumerated again on every render. An empty sequence gives a group with no

@@ -36,17 +36,17 @@ public class SolveliaToolChip<T> : SolveliaBaseComponent
         // The tooltip is always rendered, even when Text is empty, unlike SolveliaIconButton, which
         // skips it.
         __builder.OpenComponent<MudTooltip>(0);
-        __builder.AddComponentParameter(1, "Text", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Text));
+        __builder.AddComponentParameter(1, "Text", Text);
         __builder.AddAttribute(2, "ChildContent", (RenderFragment)((__builder2) =>
         {
             __builder2.OpenComponent<SolveliaChip<T>>(3);
-            __builder2.AddComponentParameter(4, "Class", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)Class));
-            __builder2.AddComponentParameter(5, "Style", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck((string?)Style));
-            __builder2.AddComponentParameter(6, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Size));
-            __builder2.AddComponentParameter(7, "Color", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Color));
-            __builder2.AddComponentParameter(8, "ChildContent", (object)ChildContent);
-            __builder2.AddComponentParameter(9, "Disabled", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Disabled));
-            __builder2.AddComponentParameter(10, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Value));
+            __builder2.AddComponentParameter(4, "Class", Class);
+            __builder2.AddComponentParameter(5, "Style", Style);
+            __builder2.AddComponentParameter(6, "Size", Size);
+            __builder2.AddComponentParameter(7, "Color", Color);
+            __builder2.AddComponentParameter(8, "ChildContent", ChildContent);
+            __builder2.AddComponentParameter(9, "Disabled", Disabled);
+            __builder2.AddComponentParameter(10, "Value", Value);
             __builder2.CloseComponent();
         }));
         __builder.CloseComponent();

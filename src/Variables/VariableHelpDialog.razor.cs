@@ -38,18 +38,16 @@ public class VariableHelpDialog : ComponentBase
         // A misspelled name fails only at runtime, because the parameter is passed as a string.
         __builder.AddAttribute(1, "TitleContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.OpenComponent<global::Solvelia.Components.Shared.SolveliaStack>(2);
-            // TypeCheck makes the literal's type match the target parameter when this builds. A
-            // wrong type is caught then, not when rendering.
-            __builder2.AddComponentParameter(3, "Row", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-            __builder2.AddComponentParameter(4, "Spacing", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2));
-            __builder2.AddComponentParameter(5, "AlignItems", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.AlignItems>(AlignItems.Center));
+            __builder2.AddComponentParameter(3, "Row", true);
+            __builder2.AddComponentParameter(4, "Spacing", 2);
+            __builder2.AddComponentParameter(5, "AlignItems", AlignItems.Center);
             __builder2.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
                 __builder3.OpenComponent<global::Solvelia.Components.Shared.SolveliaIcon>(7);
-                __builder3.AddComponentParameter(8, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(SolveliaIcons.Help));
+                __builder3.AddComponentParameter(8, "Icon", SolveliaIcons.Help);
                 __builder3.CloseComponent();
                 __builder3.AddMarkupContent(9, "\r\n            ");
                 __builder3.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(10);
-                __builder3.AddComponentParameter(11, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.h6));
+                __builder3.AddComponentParameter(11, "Typo", Typo.h6);
                 __builder3.AddAttribute(12, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.AddContent(13, "Variable Syntax Help");
                 }
@@ -62,26 +60,26 @@ public class VariableHelpDialog : ComponentBase
         ));
         __builder.AddAttribute(14, "DialogContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.OpenComponent<global::Solvelia.Components.Shared.SolveliaStack>(15);
-            __builder2.AddComponentParameter(16, "Spacing", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(4));
-            __builder2.AddComponentParameter(17, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("py-2"));
+            __builder2.AddComponentParameter(16, "Spacing", 4);
+            __builder2.AddComponentParameter(17, "Class", "py-2");
             // min-width keeps the table columns from squeezing in a narrow dialog. max-height with
             // overflow-y scrolls the five sections inside a 500px body, so the Close button stays
             // visible.
-            __builder2.AddComponentParameter(18, "Style", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("min-width: 500px; max-height: 500px; overflow-y: auto;"));
+            __builder2.AddComponentParameter(18, "Style", "min-width: 500px; max-height: 500px; overflow-y: auto;");
             __builder2.AddAttribute(19, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
                 // Each section uses the same paper settings: no elevation, pa-3 padding and the
                 // grey palette background. Change them together so the sections stay alike.
                 __builder3.OpenComponent<global::MudBlazor.MudPaper>(20);
-                __builder3.AddComponentParameter(21, "Elevation", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(0));
-                __builder3.AddComponentParameter(22, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pa-3"));
-                __builder3.AddComponentParameter(23, "Style", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("background-color: var(--mud-palette-background-grey);"));
+                __builder3.AddComponentParameter(21, "Elevation", 0);
+                __builder3.AddComponentParameter(22, "Class", "pa-3");
+                __builder3.AddComponentParameter(23, "Style", "background-color: var(--mud-palette-background-grey);");
                 __builder3.AddAttribute(24, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.OpenComponent<global::Solvelia.Components.Shared.SolveliaStack>(25);
-                    __builder4.AddComponentParameter(26, "Spacing", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2));
+                    __builder4.AddComponentParameter(26, "Spacing", 2);
                     __builder4.AddAttribute(27, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(28);
-                        __builder5.AddComponentParameter(29, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.subtitle1));
-                        __builder5.AddComponentParameter(30, "Color", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(Color.Primary));
+                        __builder5.AddComponentParameter(29, "Typo", Typo.subtitle1);
+                        __builder5.AddComponentParameter(30, "Color", Color.Primary);
                         __builder5.AddAttribute(31, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             __builder6.AddContent(32, "Basic Variable Syntax");
                         }
@@ -89,7 +87,7 @@ public class VariableHelpDialog : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(33, "\r\n                    ");
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(34);
-                        __builder5.AddComponentParameter(35, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.body2));
+                        __builder5.AddComponentParameter(35, "Typo", Typo.body2);
                         __builder5.AddAttribute(36, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             // The line breaks and indentation in this text are ordinary HTML
                             // whitespace. The browser collapses them to single spaces.
@@ -99,9 +97,9 @@ public class VariableHelpDialog : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(38, "\r\n                    ");
                         __builder5.OpenComponent<global::MudBlazor.MudPaper>(39);
-                        __builder5.AddComponentParameter(40, "Elevation", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(0));
-                        __builder5.AddComponentParameter(41, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pa-2 rounded"));
-                        __builder5.AddComponentParameter(42, "Style", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("background-color: var(--mud-palette-surface);"));
+                        __builder5.AddComponentParameter(40, "Elevation", 0);
+                        __builder5.AddComponentParameter(41, "Class", "pa-2 rounded");
+                        __builder5.AddComponentParameter(42, "Style", "background-color: var(--mud-palette-surface);");
                         __builder5.AddAttribute(43, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             // AddMarkupContent inserts its string as raw HTML, unlike AddContent.
                             // The <code> tag works here only because this string is a fixed
@@ -113,8 +111,8 @@ public class VariableHelpDialog : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(45, "\r\n                    ");
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(46);
-                        __builder5.AddComponentParameter(47, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.body2));
-                        __builder5.AddComponentParameter(48, "Color", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(Color.Secondary));
+                        __builder5.AddComponentParameter(47, "Typo", Typo.body2);
+                        __builder5.AddComponentParameter(48, "Color", Color.Secondary);
                         __builder5.AddAttribute(49, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             __builder6.AddMarkupContent(50, "\r\n                        Example: ");
                             __builder6.AddMarkupContent(51, "<code>https://api.example.com/{{apiVersion}}/users</code>");
@@ -129,16 +127,16 @@ public class VariableHelpDialog : ComponentBase
                 __builder3.CloseComponent();
                 __builder3.AddMarkupContent(52, "\r\n\r\n            ");
                 __builder3.OpenComponent<global::MudBlazor.MudPaper>(53);
-                __builder3.AddComponentParameter(54, "Elevation", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(0));
-                __builder3.AddComponentParameter(55, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pa-3"));
-                __builder3.AddComponentParameter(56, "Style", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("background-color: var(--mud-palette-background-grey);"));
+                __builder3.AddComponentParameter(54, "Elevation", 0);
+                __builder3.AddComponentParameter(55, "Class", "pa-3");
+                __builder3.AddComponentParameter(56, "Style", "background-color: var(--mud-palette-background-grey);");
                 __builder3.AddAttribute(57, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.OpenComponent<global::Solvelia.Components.Shared.SolveliaStack>(58);
-                    __builder4.AddComponentParameter(59, "Spacing", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2));
+                    __builder4.AddComponentParameter(59, "Spacing", 2);
                     __builder4.AddAttribute(60, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(61);
-                        __builder5.AddComponentParameter(62, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.subtitle1));
-                        __builder5.AddComponentParameter(63, "Color", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(Color.Primary));
+                        __builder5.AddComponentParameter(62, "Typo", Typo.subtitle1);
+                        __builder5.AddComponentParameter(63, "Color", Color.Primary);
                         __builder5.AddAttribute(64, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             __builder6.AddContent(65, "Secret References");
                         }
@@ -146,7 +144,7 @@ public class VariableHelpDialog : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(66, "\r\n                    ");
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(67);
-                        __builder5.AddComponentParameter(68, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.body2));
+                        __builder5.AddComponentParameter(68, "Typo", Typo.body2);
                         __builder5.AddAttribute(69, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             // This names secret managers only as examples. The dialog itself does
                             // not detect or list which managers are present.
@@ -156,9 +154,9 @@ public class VariableHelpDialog : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(71, "\r\n                    ");
                         __builder5.OpenComponent<global::MudBlazor.MudPaper>(72);
-                        __builder5.AddComponentParameter(73, "Elevation", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(0));
-                        __builder5.AddComponentParameter(74, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pa-2 rounded"));
-                        __builder5.AddComponentParameter(75, "Style", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("background-color: var(--mud-palette-surface);"));
+                        __builder5.AddComponentParameter(73, "Elevation", 0);
+                        __builder5.AddComponentParameter(74, "Class", "pa-2 rounded");
+                        __builder5.AddComponentParameter(75, "Style", "background-color: var(--mud-palette-surface);");
                         __builder5.AddAttribute(76, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             // The $secret: prefix is shown as the full value of a variable, not
                             // inside braces. This section is the only place the dialog documents
@@ -169,8 +167,8 @@ public class VariableHelpDialog : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(78, "\r\n                    ");
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(79);
-                        __builder5.AddComponentParameter(80, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.body2));
-                        __builder5.AddComponentParameter(81, "Color", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(Color.Secondary));
+                        __builder5.AddComponentParameter(80, "Typo", Typo.body2);
+                        __builder5.AddComponentParameter(81, "Color", Color.Secondary);
                         __builder5.AddAttribute(82, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             __builder6.AddMarkupContent(83, "\r\n                        Set this as a variable's value to pull from your secret manager at runtime.\r\n                    ");
                         }
@@ -184,16 +182,16 @@ public class VariableHelpDialog : ComponentBase
                 __builder3.CloseComponent();
                 __builder3.AddMarkupContent(84, "\r\n\r\n            ");
                 __builder3.OpenComponent<global::MudBlazor.MudPaper>(85);
-                __builder3.AddComponentParameter(86, "Elevation", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(0));
-                __builder3.AddComponentParameter(87, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pa-3"));
-                __builder3.AddComponentParameter(88, "Style", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("background-color: var(--mud-palette-background-grey);"));
+                __builder3.AddComponentParameter(86, "Elevation", 0);
+                __builder3.AddComponentParameter(87, "Class", "pa-3");
+                __builder3.AddComponentParameter(88, "Style", "background-color: var(--mud-palette-background-grey);");
                 __builder3.AddAttribute(89, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.OpenComponent<global::Solvelia.Components.Shared.SolveliaStack>(90);
-                    __builder4.AddComponentParameter(91, "Spacing", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2));
+                    __builder4.AddComponentParameter(91, "Spacing", 2);
                     __builder4.AddAttribute(92, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(93);
-                        __builder5.AddComponentParameter(94, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.subtitle1));
-                        __builder5.AddComponentParameter(95, "Color", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(Color.Primary));
+                        __builder5.AddComponentParameter(94, "Typo", Typo.subtitle1);
+                        __builder5.AddComponentParameter(95, "Color", Color.Primary);
                         __builder5.AddAttribute(96, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             __builder6.AddContent(97, "Dynamic Variables");
                         }
@@ -201,7 +199,7 @@ public class VariableHelpDialog : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(98, "\r\n                    ");
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(99);
-                        __builder5.AddComponentParameter(100, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.body2));
+                        __builder5.AddComponentParameter(100, "Typo", Typo.body2);
                         __builder5.AddAttribute(101, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             // The claim of fresh values on each request describes the resolver's
                             // behaviour. Nothing in this dialog generates or caches any value.
@@ -213,10 +211,10 @@ public class VariableHelpDialog : ComponentBase
                         // Dense and Hover only change styling. Bordered is false so the table
                         // blends into the section background.
                         __builder5.OpenComponent<global::MudBlazor.MudSimpleTable>(104);
-                        __builder5.AddComponentParameter(105, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                        __builder5.AddComponentParameter(106, "Hover", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                        __builder5.AddComponentParameter(107, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
-                        __builder5.AddComponentParameter(108, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("mt-2"));
+                        __builder5.AddComponentParameter(105, "Dense", true);
+                        __builder5.AddComponentParameter(106, "Hover", true);
+                        __builder5.AddComponentParameter(107, "Bordered", false);
+                        __builder5.AddComponentParameter(108, "Class", "mt-2");
                         __builder5.AddAttribute(109, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             // The header is fixed markup with three columns. Each row added in the
                             // loop below must also supply exactly three td cells, or the columns
@@ -273,16 +271,16 @@ public class VariableHelpDialog : ComponentBase
                 __builder3.CloseComponent();
                 __builder3.AddMarkupContent(125, "\r\n\r\n            ");
                 __builder3.OpenComponent<global::MudBlazor.MudPaper>(126);
-                __builder3.AddComponentParameter(127, "Elevation", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(0));
-                __builder3.AddComponentParameter(128, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pa-3"));
-                __builder3.AddComponentParameter(129, "Style", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("background-color: var(--mud-palette-background-grey);"));
+                __builder3.AddComponentParameter(127, "Elevation", 0);
+                __builder3.AddComponentParameter(128, "Class", "pa-3");
+                __builder3.AddComponentParameter(129, "Style", "background-color: var(--mud-palette-background-grey);");
                 __builder3.AddAttribute(130, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.OpenComponent<global::Solvelia.Components.Shared.SolveliaStack>(131);
-                    __builder4.AddComponentParameter(132, "Spacing", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2));
+                    __builder4.AddComponentParameter(132, "Spacing", 2);
                     __builder4.AddAttribute(133, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(134);
-                        __builder5.AddComponentParameter(135, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.subtitle1));
-                        __builder5.AddComponentParameter(136, "Color", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(Color.Primary));
+                        __builder5.AddComponentParameter(135, "Typo", Typo.subtitle1);
+                        __builder5.AddComponentParameter(136, "Color", Color.Primary);
                         __builder5.AddAttribute(137, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             __builder6.AddContent(138, "Environments");
                         }
@@ -290,7 +288,7 @@ public class VariableHelpDialog : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(139, "\r\n                    ");
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(140);
-                        __builder5.AddComponentParameter(141, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.body2));
+                        __builder5.AddComponentParameter(141, "Typo", Typo.body2);
                         __builder5.AddAttribute(142, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             __builder6.AddMarkupContent(143, "\r\n                        Variables are scoped to environments. When an environment is selected:\r\n                    ");
                         }
@@ -309,16 +307,16 @@ public class VariableHelpDialog : ComponentBase
                 __builder3.CloseComponent();
                 __builder3.AddMarkupContent(146, "\r\n\r\n            ");
                 __builder3.OpenComponent<global::MudBlazor.MudPaper>(147);
-                __builder3.AddComponentParameter(148, "Elevation", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(0));
-                __builder3.AddComponentParameter(149, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("pa-3"));
-                __builder3.AddComponentParameter(150, "Style", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("background-color: var(--mud-palette-background-grey);"));
+                __builder3.AddComponentParameter(148, "Elevation", 0);
+                __builder3.AddComponentParameter(149, "Class", "pa-3");
+                __builder3.AddComponentParameter(150, "Style", "background-color: var(--mud-palette-background-grey);");
                 __builder3.AddAttribute(151, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.OpenComponent<global::Solvelia.Components.Shared.SolveliaStack>(152);
-                    __builder4.AddComponentParameter(153, "Spacing", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2));
+                    __builder4.AddComponentParameter(153, "Spacing", 2);
                     __builder4.AddAttribute(154, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                         __builder5.OpenComponent<global::Solvelia.Components.Shared.SolveliaText>(155);
-                        __builder5.AddComponentParameter(156, "Typo", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Typo>(Typo.subtitle1));
-                        __builder5.AddComponentParameter(157, "Color", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(Color.Primary));
+                        __builder5.AddComponentParameter(156, "Typo", Typo.subtitle1);
+                        __builder5.AddComponentParameter(157, "Color", Color.Primary);
                         __builder5.AddAttribute(158, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                             __builder6.AddContent(159, "Tips");
                         }
@@ -341,11 +339,11 @@ public class VariableHelpDialog : ComponentBase
         ));
         __builder.AddAttribute(162, "DialogActions", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.OpenComponent<global::Solvelia.Components.Shared.SolveliaButton>(163);
-            __builder2.AddComponentParameter(164, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant.Filled));
+            __builder2.AddComponentParameter(164, "Variant", Variant.Filled);
             // EventCallback.Factory.Create with this as the receiver makes Blazor re-render this
             // component after the click. Since Close removes the dialog, that re-render has no
             // visible effect.
-            __builder2.AddComponentParameter(165, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, Close)));
+            __builder2.AddComponentParameter(165, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, Close));
             __builder2.AddAttribute(166, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
                 // This button is the only close control that the dialog defines itself.
                 __builder3.AddContent(167, "Close");
