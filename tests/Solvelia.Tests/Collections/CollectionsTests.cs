@@ -30,7 +30,7 @@ public class CollectionsTests
         panel.WaitForAssertion(() => panel.FindAll(".collection-card-clickable")[0].Click());
         panel.WaitForAssertion(() => panel.FindComponent<SolveliaEditableTitle>().Find(".mud-input-adornment button").Click());
         panel.WaitForAssertion(() => panel.Find(".mud-input-slot").Change("Renamed"));
-        panel.Find(".mud-input-slot").KeyDown("Enter");
+        panel.WaitForAssertion(() => panel.Find(".mud-input-slot").KeyDown("Enter"));
         panel.WaitForAssertion(() => Assert.Contains(service.GetCollections(), c => c.Name == "Renamed"));
 
         ClickIcon(panel, "Back");
@@ -52,7 +52,7 @@ public class CollectionsTests
         void SaveRequestDialog(string uri)
         {
             panel.WaitForAssertion(() => panel.FindAll(".mud-dialog input").Last().Change(uri));
-            panel.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").Click();
+            panel.WaitForAssertion(() => panel.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").Click());
         }
         string[] Listed() => panel.FindAll(".collection-detail-item").Select(r => r.TextContent).ToArray();
 
@@ -71,7 +71,7 @@ public class CollectionsTests
         panel.WaitForAssertion(() => Assert.Contains("http://h/edited", Assert.Single(Listed())));
         ClickIcon(panel, "Edit");
         panel.WaitForAssertion(() => panel.FindAll(".mud-dialog input").Last().Change("http://h/cancelled"));
-        panel.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Cancel").Click();
+        panel.WaitForAssertion(() => panel.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Cancel").Click());
         panel.WaitForAssertion(() => Assert.Empty(panel.FindAll(".mud-dialog")));
         Assert.Contains("http://h/edited", Assert.Single(Listed()));
         ClickIcon(panel, "Delete");
@@ -95,7 +95,7 @@ public class CollectionsTests
         IRenderedComponent<IComponent> panel = ctx.OpenSideItem("Collections");
         panel.WaitForAssertion(() => panel.Find(".collection-card-clickable").Click());
 
-        panel.Find("input[placeholder=Filter]").Change("orders");
+        panel.WaitForAssertion(() => panel.Find("input[placeholder=Filter]").Change("orders"));
         panel.WaitForAssertion(() => Assert.DoesNotContain("/users", panel.Markup));
 
         ClickIcon(panel, "Load request");

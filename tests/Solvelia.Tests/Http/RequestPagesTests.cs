@@ -21,8 +21,8 @@ public class RequestPagesTests
         ctx.Get<SolveliaAppState>().AddNetworkRequest(new SolveliaNetworkRequest());
         var page = ctx.RenderLayout(typeof(RequestsPage));
 
-        page.Find("input.tokenized-input").Input(server.BaseUrl + "/hello?status=202");
-        page.FindAll("button.send-request-button").Single().Click();
+        page.WaitForAssertion(() => page.Find("input.tokenized-input").Input(server.BaseUrl + "/hello?status=202"));
+        page.WaitForAssertion(() => page.FindAll("button.send-request-button").Single().Click());
 
         page.WaitForAssertion(() => Assert.Contains("202", page.Find(".solvelia-metric-chip").TextContent), TimeSpan.FromSeconds(10));
         var active = ctx.Get<SolveliaAppState>().Active!;
@@ -39,8 +39,8 @@ public class RequestPagesTests
         var tabs = ctx.RenderLayout(typeof(RequestsPage));
         await SolveliaTestContext.WaitUntil(() => state.NetworkRequests.Count == 1);
 
-        await tabs.Find("button.icon-btn-sm").ClickAsync(new());
-        Assert.Equal(2, state.NetworkRequests.Count);
+        tabs.WaitForAssertion(() => tabs.Find("button.icon-btn-sm").Click());
+        tabs.WaitForAssertion(() => Assert.Equal(2, state.NetworkRequests.Count));
         Assert.Equal("POST", state.Active!.Request.Method!.Method);
 
         var second = state.Active;
@@ -104,7 +104,7 @@ public class RequestPagesTests
         var rows = panel.FindAll(".mud-drawer .mud-list-item");
         Assert.Contains("new.example", rows[0].TextContent);
         Assert.Contains("old.example", rows[1].TextContent);
-        rows[0].Click();
+        panel.WaitForAssertion(() => panel.FindAll(".mud-drawer .mud-list-item")[0].Click());
         panel.WaitForAssertion(() => Assert.Equal("http://new.example/", state.Active!.Request.RequestUri));
         Assert.Equal("DELETE", state.Active.Request.Method!.Method);
     }
@@ -153,14 +153,14 @@ public class RequestPagesTests
         await views.InvokeAsync(() => views.Instance.ValueChanged.InvokeAsync(RequestPanelViewType.Headers));
         page.WaitForAssertion(() => page.FindComponents<SolveliaIconButton>().Single(b => b.Instance.Tooltip == "Add Header").Find("button").Click());
         page.WaitForAssertion(() => page.Find("input[placeholder=Key]").Change("X-Trace"));
-        page.Find("input[placeholder=Value]").Change("on");
+        page.WaitForAssertion(() => page.Find("input[placeholder=Value]").Change("on"));
         page.WaitForAssertion(() => Assert.Equal([new("X-Trace", "on")], request.Headers));
 
         request.RequestUri = "http://h/items?a=1";
         await views.InvokeAsync(() => views.Instance.ValueChanged.InvokeAsync(RequestPanelViewType.QueryParams));
         page.WaitForAssertion(() => page.FindAll("tbody tr").First().Click());
         dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog input").Single(i => i.GetAttribute("value") == "1").Change("2"));
-        dialogs.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").Click();
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").Click());
         page.WaitForAssertion(() => Assert.Equal("http://h/items?a=2", request.RequestUri));
 
         request.RequestUri = "http://h/p#x?y=1";
@@ -181,11 +181,11 @@ public class RequestPagesTests
         request.RequestUri = "https://{{host}}/v1";
         request.Headers = [new("X-Token", "{{token}}")];
 
-        page.FindComponents<SolveliaIconButton>().Single(b => b.Instance.Tooltip == "Preview resolved request").Find("button").Click();
+        page.WaitForAssertion(() => page.FindComponents<SolveliaIconButton>().Single(b => b.Instance.Tooltip == "Preview resolved request").Find("button").Click());
 
         dialogs.WaitForAssertion(() => Assert.Contains("https://api.example/v1", dialogs.Markup));
         Assert.DoesNotContain("t0p", dialogs.Markup);
-        dialogs.Find(".mud-dialog input[type=checkbox]").Change(true);
+        dialogs.WaitForAssertion(() => dialogs.Find(".mud-dialog input[type=checkbox]").Change(true));
         dialogs.WaitForAssertion(() => Assert.Contains("t0p", dialogs.Markup));
     }
 }

@@ -134,14 +134,14 @@ public class MockServerTests
         var page = OpenPage(ctx, $"/mock-server/{first.Id}");
 
         page.WaitForAssertion(() => page.FindAll("button").Single(b => b.TextContent.Contains("Add First Endpoint")).Click());
-        page.FindAll(".mock-panel-header button").Single().Click();
+        page.WaitForAssertion(() => page.FindAll(".mock-panel-header button").Single().Click());
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".endpoint-item").Count));
-        page.FindAll(".endpoint-item button")[0].Click();
+        page.WaitForAssertion(() => page.FindAll(".endpoint-item button")[0].Click());
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".endpoint-item")));
         Assert.Single(page.FindAll(".endpoint-item-selected"));
         Assert.DoesNotContain("/api/new-endpoint", File.ReadAllText(Path.Combine(ctx.DataDirectory, "mock-servers.json")));
 
-        page.FindAll(".mock-server-toolbar button").Last().Click();
+        page.WaitForAssertion(() => page.FindAll(".mock-server-toolbar button").Last().Click());
         page.WaitForAssertion(() => Assert.Equal("/api/new-endpoint", Assert.Single(state.GetConfiguration(first.Id)!.Endpoints).RoutePattern));
 
         ctx.Get<NavigationManager>().NavigateTo($"/mock-server/{second.Id}");
@@ -165,7 +165,7 @@ public class MockServerTests
         CreateMockEndpoint(2);
         app.WaitForAssertion(() => Assert.Equal(3, app.FindAll(".endpoint-item").Count));
 
-        app.FindAll(".mock-server-toolbar button").Last().Click();
+        app.WaitForAssertion(() => app.FindAll(".mock-server-toolbar button").Last().Click());
         app.WaitForAssertion(() => Assert.Equal(3, System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(ctx.DataDirectory, "mock-servers.json")))
             .RootElement[0].GetProperty("Endpoints").GetArrayLength()));
     }

@@ -18,7 +18,7 @@ public class SettingsTests
     private static IRenderedComponent<MainLayout> OpenDialog(SolveliaTestContext ctx, IRenderedComponent<MainLayout>? layout = null)
     {
         layout ??= ctx.RenderLayout();
-        layout.FindAll(".app-context-panel .mud-icon-button")[^2].Click();
+        layout.WaitForAssertion(() => layout.FindAll(".app-context-panel .mud-icon-button")[^2].Click());
         layout.WaitForAssertion(() => layout.Find(".mf-settings-dialog"));
         return layout;
     }
@@ -36,7 +36,7 @@ public class SettingsTests
 
         var dialogs = OpenDialog(ctx);
         ToggleSessionStats(dialogs);
-        dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Cancel")).Click();
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Contains("Cancel")).Click());
         Assert.True(ctx.Get<SessionStatsSettings>().ShowSessionStats);
         Assert.Equal(0, changes);
 

@@ -35,12 +35,11 @@ public class ShellTests
     {
         await using var ctx = new SolveliaTestContext();
         var layout = RenderLayout(ctx);
-        var history = layout.FindAll(".app-context-panel button[aria-label=History]").Single();
 
-        history.Click();
+        layout.WaitForAssertion(() => layout.FindAll(".app-context-panel button[aria-label=History]").Single().Click());
         layout.WaitForAssertion(() => Assert.Single(layout.FindComponents<HistoryPanel>()));
         Assert.True(ctx.Get<SolveliaAppState>().SideBarOpen);
-        layout.FindAll(".app-context-panel button[aria-label=History]").Single().Click();
+        layout.WaitForAssertion(() => layout.FindAll(".app-context-panel button[aria-label=History]").Single().Click());
         layout.WaitForAssertion(() => Assert.False(ctx.Get<SolveliaAppState>().SideBarOpen));
     }
 
@@ -215,7 +214,7 @@ public class ShellTests
             .Single(t => t.Instance.Value == "dark").Find(".mud-toggle-item").Click());
         layout.WaitForAssertion(() => Assert.True(state.IsDarkMode));
 
-        layout.FindAll(".app-context-panel > button, .app-context-panel .mud-icon-button")[0].Click();
+        layout.WaitForAssertion(() => layout.FindAll(".app-context-panel > button, .app-context-panel .mud-icon-button")[0].Click());
         layout.WaitForAssertion(() => layout.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Source").Click());
         layout.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations.ToList(), i => i.Identifier == "open"
             && i.Arguments.Contains(ctx.Get<Solvelia.Components.Configuration.AppConfiguration>().GitHubUrl)));

@@ -24,9 +24,8 @@ public class VariablesTests
         panel.WaitForAssertion(() => Assert.Contains("Global", panel.Markup));
         Assert.Contains("dev", panel.Markup);
 
-        var input = panel.FindAll("input").First(i => i.GetAttribute("value") == "one.example");
-        input.Change("two.example");
-        input.Blur();
+        panel.WaitForAssertion(() => panel.FindAll("input").First(i => i.GetAttribute("value") == "one.example").Change("two.example"));
+        panel.WaitForAssertion(() => panel.FindAll("input").First(i => i.GetAttribute("value") == "two.example").Blur());
         panel.WaitForAssertion(() => Assert.Equal("two.example", Assert.Single(state.Variables, v => v.Key == "host").Value));
         Assert.Equal("two.example", new VariableState(new AppDataFolder(ctx.DataDirectory)).Variables.Single(v => v.Key == "host").Value);
     }
@@ -70,7 +69,7 @@ public class VariablesTests
         Assert.Contains("dev.example", dialog.InnerHtml);
         Assert.Contains("OK", dialog.QuerySelectorAll(".mud-chip").Select(c => c.TextContent.Trim()));
         Assert.DoesNotContain("prod.example", dialog.InnerHtml);
-        layout.Find(".mud-dialog input[type=checkbox]").Change(true);
+        layout.WaitForAssertion(() => layout.Find(".mud-dialog input[type=checkbox]").Change(true));
         layout.WaitForAssertion(() => Assert.Contains("s3cret", layout.Find(".mud-dialog").InnerHtml));
     }
 
@@ -82,7 +81,7 @@ public class VariablesTests
 
         SolveliaTestContext.ClickMenu(layout, "Tools", "Variables", "Add Environment");
         layout.WaitForAssertion(() => layout.Find(".mud-dialog input").Input("staging"));
-        layout.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Trim() == "OK").Click();
+        layout.WaitForAssertion(() => layout.FindAll(".mud-dialog-actions button").Single(b => b.TextContent.Trim() == "OK").Click());
 
         layout.WaitForAssertion(() => Assert.Contains(ctx.Get<VariableState>().Variables, v => v.Group == "staging"));
     }
@@ -110,7 +109,7 @@ public class VariablesTests
         ClickIcon(panel, "Select from secret manager");
 
         panel.WaitForAssertion(() => Assert.Contains("api-key", panel.Find(".mud-dialog").InnerHtml));
-        panel.Find(".mud-dialog input[type=text]").Input("datab");
+        panel.WaitForAssertion(() => panel.Find(".mud-dialog input[type=text]").Input("datab"));
         panel.WaitForAssertion(() => Assert.DoesNotContain("api-key", panel.Find(".mud-dialog").InnerHtml));
         panel.WaitForAssertion(() => panel.FindAll(".mud-dialog .mud-list-item").Single(e => e.TextContent.Contains("db-pass")).Click());
         panel.WaitForAssertion(() => panel.FindAll(".mud-dialog-actions button").Last().Click());
